@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+using Obvavia.LLII_Core;
+
+namespace TelleBex.User_Controls
+{
+    /// <summary>
+    /// Interaction logic for uC_Valve.xaml
+    /// </summary>
+    public partial class uC_Valve : UserControl
+    {
+        private bool m_State;
+        private ushort m_Valve;
+
+        public event EventHandler<ValveEventArgs> OpenedClick;
+        public event EventHandler<ValveEventArgs> ClosedClick;
+     
+        public uC_Valve()
+        {
+            InitializeComponent();
+        }
+
+        public ushort Valve
+        {
+            get { return m_Valve; }
+            set { m_Valve = value; }
+        }
+        
+        public bool State
+        {
+            get { return m_State; }
+            set
+            {
+                m_State = value; 
+                ShowFlowing(m_State);
+            }
+        }
+
+        public void ShowFlowing(bool flow )
+        {
+            if (flow)
+            {
+                ClosedValveCanvas.Visibility = Visibility.Hidden;
+            }
+            else
+            {
+                ClosedValveCanvas.Visibility = Visibility.Visible;
+            }
+        }
+
+        private void clicking_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            //These points are taken from inside the valveEllipsis.
+            Point HOW_big_IS_THE_VALVE_ELLIPSE = Mouse.GetPosition(ValveElc);
+            if (HOW_big_IS_THE_VALVE_ELLIPSE.X > 0 && HOW_big_IS_THE_VALVE_ELLIPSE.Y > 0 &&
+                 HOW_big_IS_THE_VALVE_ELLIPSE.X < ValveElc.Width && HOW_big_IS_THE_VALVE_ELLIPSE.Y < ValveElc.Width)
+            {
+                m_State =!m_State ;
+                if (m_State)
+                {
+                    if (OpenedClick != null)
+                        OpenedClick(this, new ValveEventArgs() { Valve = m_Valve });
+                    
+                }
+                else
+                {
+                    if (ClosedClick != null)
+                        ClosedClick(this, new ValveEventArgs() { Valve = m_Valve });
+                  
+                }
+            }
+        }
+    }
+}
