@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
+using Obvavia.LLII_Server;
 
 using static Obvavia.LLII_Server.Util.Command;
 

@@ -1,6 +1,6 @@
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Server;
-using Obvavia.LLII_Server.CommandTable;
+using static Obvavia.LLII_Server.CommandTable;
 using Obvavia.LLII_Server.Util;
 using System;
 using System.Collections.Generic;
