@@ -51,6 +51,9 @@ namespace Obvavia.Update.Enums
         [Util.UpdateFamily(UpdateFamily.ST)]
         StAmpII,
 
+        [Util.UpdateFamily(UpdateFamily.ST)]
+        StAmp2 = StAmpII,
+
         [Util.UpdateFamily(UpdateFamily.PPL)]
         PPL,
 
@@ -61,7 +64,19 @@ namespace Obvavia.Update.Enums
         Shutter,
 
         [Util.UpdateFamily(UpdateFamily.AccCan)]
-        AccCan
+        AccCan,
+
+        [Util.UpdateFamily(UpdateFamily.AccCan)]
+        AccCAN = AccCan,
+
+        [Util.UpdateFamily(UpdateFamily.H8)]
+        MC4,
+
+        [Util.UpdateFamily(UpdateFamily.H8)]
+        PatchC2,
+
+        [Util.UpdateFamily(UpdateFamily.H8)]
+        PatchC8
     }
     public enum UpdateFamily
     {

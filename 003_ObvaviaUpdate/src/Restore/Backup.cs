@@ -124,7 +124,7 @@ namespace Obvavia.Update.Restore
             string[] split = filename.Split('-');
             Type dev_type = null;
 
-            if (filename.Count() == 2)
+            if (split.Count() == 2)
             {
                 if (split[0].Equals("M"))   // Motion Control device
                     dev_type = typeof(MotionBackup);
