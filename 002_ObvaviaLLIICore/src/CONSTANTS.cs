@@ -30,7 +30,15 @@ namespace Obvavia.LLII_Core {
         INT_DAC_0,
         INT_DAC_1,
         INT_DAC_2,
-        INT_DAC_3
+        INT_DAC_3,
+        ExternalSMA = EXT_DAC_0,
+        ExternalLVTTL_1 = EXT_DAC_1,
+        ExternalLVTTL_2 = EXT_DAC_2,
+        ExternalLVTTL_3 = EXT_DAC_3,
+        Internal0 = INT_DAC_0,
+        Internal1 = INT_DAC_1,
+        Internal2 = INT_DAC_2,
+        Internal3 = INT_DAC_3
     } 
     
     public enum Edge_t
@@ -47,6 +55,10 @@ namespace Obvavia.LLII_Core {
         Edge_ACTIVELOW,
         [Description("U")]
         Edge_UNKNOWN,
+        PosPos,
+        PosNeg,
+        NegNeg,
+        NegPos,
     }
     
     public enum FollowMode {
@@ -154,7 +166,88 @@ namespace Obvavia.LLII_Core {
         [Description("StAmp 2")]
         STAMP2_AM = 4300,
         [Description("StAmp 2")]
-        STAMP2_M = 4400
+        STAMP2_M = 4400,
+
+        // The names the program uses for the types above.
+        NullMotionCard = LINEAR,
+        LUDL_MAC5000 = UMS,
+        PrioSMC = MMTP,
+        NikonRev1 = SLICEMASTER,
+        NikonRev3 = PATCHSTAR,
+        NikonRev5 = MMSP,
+        YangTiger = MMSP_Z,
+        YangZZ_ObjRevolver = MICROSTAR,
+        LUDL_5MCZ = UMS_2,
+        YangZZ_ZFocus = IMTP,
+        ASI_Stage = SLICE_SCOPE,
+        Condenser = CONDENSER,
+        Condensor = CONDENSER,
+        DaheMotorizedSlider = MMBP,
+        MCL_NanoF = IVM_MANIPULATOR,
+        RZICube = CUSTOM,
+        MCM3000_LARGE_12_16_IM = LINEAR,
+        MCM3000_LARGE_12_16_IPA = UMS,
+        MCM3000_LARGE_17_18_IM = MMTP,
+        MCM3000_LARGE_18_20_MPA = SLICEMASTER,
+        MCM3000_LARGE_18_20_IPA = PATCHSTAR,
+        MCM3000_LARGE_17_18_MPA = MMSP,
+        MCM3000_SMALL_IM = MMSP_Z,
+        MCM3000_SMALL_MPA = MICROSTAR,
+        MCM1000_Small = UMS_2,
+        MCM1000_Mini = IMTP,
+        MCM3000_STAGE = SLICE_SCOPE,
+        LinLab_Small = CONDENSER,
+        Miniature_Actuator = MMBP,
+        MinScope = IVM_MANIPULATOR,
+        Biologist = CUSTOM,
+        MICRO_Biologist = PATCHSTAR_EXT,
+        MCM1000_Mini_Joystick = IVM_MINI,
+        SISCAM_MTL = SLICE_SCOPE_2,
+        MCM1000_Mini_3_Wheel = IVM_3000,
+        SISCAM_Aux = SAURON,
+        Linstar_2_5inch = SAURON_TURRET,
+        MCM3000_LARGE_18_20_IPAS = IVM_3000_XYZ,
+        Sauron = SAURON,
+        SauronTurret = SAURON_TURRET,
+        WS_20_102 = UMS,
+        WS_25_103 = MMTP,
+        WS_10_105 = PATCHSTAR,
+        WS_40_106 = MMSP,
+        WS_40_107 = MMSP_Z,
+        WS_40_108 = MICROSTAR,
+        WS_40_109 = UMS_2,
+        WS_40_110 = IMTP,
+        WS_70_111 = SLICE_SCOPE,
+        WS_30_113 = MMBP,
+        WS_114 = IVM_MANIPULATOR,
+        WS_116 = PATCHSTAR_EXT,
+        WS_117 = IVM_MINI,
+        WS_70_118 = SLICE_SCOPE_2,
+        WS_119 = IVM_3000,
+
+        // Types the program names that have no number above.
+        ASI_XFocus = 5000,
+        ASI_ObjectiveTurret,
+        YangZZ_ObjRevolverDual,
+        LinCam_MCM3000,
+        LinLab_MCM3000,
+        LinScan_MCM3000,
+        Mini_Z_Motor,
+        Heater500,
+        Heater1000,
+        Heater1500,
+        Heater2000,
+        C_HEATER_SGL,
+        C_HEATER_RSTAT,
+        C_HEATER_DUAL,
+        C_HEATER_OPEN_V,
+        C_HEATER_CLAMP_V,
+        MotionClassic,
+        Motion2,
+        MC4000,
+        MC2000B,
+        PC8Channal,
+        PC2Channal
     }
     
     public enum TrigSource_t
@@ -173,6 +266,12 @@ namespace Obvavia.LLII_Core {
         TRIG_AUTO,
         [Description("U")]
         TRIG_UNKNOWN,
+        TP3 = TRIG_0,
+        TP4 = TRIG_1,
+        TP5 = TRIG_2,
+        LVTTL_023 = TRIG_3,
+        Auto = TRIG_AUTO,
+        Disable = TRIG_NONE,
     }
 
     public enum Type_t {
@@ -188,6 +287,9 @@ namespace Obvavia.LLII_Core {
     public enum ValveMode {
         All_Off,
         Previous,
-        State
+        State,
+        MODE_NONE,
+        MODE_STANDARD,
+        MODE_TTL_LEVEL
     }
 }

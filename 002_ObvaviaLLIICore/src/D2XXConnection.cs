@@ -5,6 +5,7 @@ using System.Text;
 using System.Globalization;
 
 using Obvavia.LLII_Core.Util;
+using Obvavia.Update.Util;
 
 namespace Obvavia.LLII_Core
 {
@@ -182,7 +183,7 @@ namespace Obvavia.LLII_Core
             for (int i = 0; i < args.Count(); i++)
             {
                 builder.Append("\t");
-                builder.Append(args[i].ToString_enUS());
+                builder.Append(args[i].To_US_String());
             }
 
             this.SendLine(builder.ToString());
@@ -565,7 +566,7 @@ namespace Obvavia.LLII_Core
 
         public void ClearBuffers()
         {
-            _port.ClearBufffers();
+            _port.DiscardBuffers();
         }
 		#endregion
     }

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using Obvavia.LLII_Core.Util;
+using Obvavia.Update.Util;
+using Parity = System.IO.Ports.Parity;
+using StopBits = System.IO.Ports.StopBits;
 
 namespace Obvavia.LLII_Core
 {
@@ -254,7 +257,7 @@ namespace Obvavia.LLII_Core
 			m_Reconnecting = value;
 		}
 
-		protected void AsPrint (string line, bool vol)
+		protected void AsPrint (string line, bool vol = false)
 		{
 			if (Print != null)
 				Print.Invoke (line, vol);
@@ -358,7 +361,7 @@ namespace Obvavia.LLII_Core
 			for (int i = 0; i < args.Count ( ); ++i)
 			{
 				sb.Append ("\t");
-				sb.Append (args [i].ToString_enUS ( ));
+				sb.Append (args [i].To_US_String ( ));
 			}
 			SendLine (sb.ToString ( ));
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Obvavia.LLII_Core.Resources;
 
 namespace Obvavia.LLII_Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using Obvavia.LLII_Core.Concurrency;
 using Obvavia.LLII_Core.Util;
 using System.Windows.Threading;
 using System.Windows;

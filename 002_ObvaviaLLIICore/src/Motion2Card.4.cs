@@ -780,6 +780,8 @@ namespace Obvavia.LLII_Core
 			Rising,
 			Falling,
 			Both,
+			RISING = Rising,
+			FALLING = Falling,
 		}
 
 		public struct TTL

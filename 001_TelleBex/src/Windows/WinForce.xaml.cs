@@ -7,6 +7,8 @@ using Obvavia.Update.Util;
 using System;
 using System.Diagnostics;
 using System.IO.Ports;
+using Parity = System.IO.Ports.Parity;
+using StopBits = System.IO.Ports.StopBits;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;

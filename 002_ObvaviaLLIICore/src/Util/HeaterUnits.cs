@@ -7,7 +7,10 @@ namespace Obvavia.LLII_Core.Util
     {
         Celsius,
         Fahrenheit,
-        Kelvin
+        Kelvin,
+        C = Celsius,
+        Celcius = Celsius,
+        F = Fahrenheit
     }
     /// <summary>
     /// Units for motion cards
@@ -21,7 +24,13 @@ namespace Obvavia.LLII_Core.Util
         /// <summary>
         /// Millimeters
         /// </summary>
-        Milli
+        Milli,
+        Micro = Microns,
+        um = Microns,
+        mm = Milli,
+        MilliMeter = Milli,
+        Millimetres = Milli,
+        Units = Milli
     }
     /// <summary>
     /// Seriell parity schemes.

@@ -55,7 +55,15 @@ namespace Obvavia.LLII_Core.Util.XInput
         A = 0x1000,
         B = 0x2000,
         X = 0x4000,
-        Y = 0x8000
+        Y = 0x8000,
+        DPadUp = DPad_Up,
+        DPadDown = DPad_Down,
+        DPadLeft = DPad_Left,
+        DPadRight = DPad_Right,
+        LeftThumb = Left_Thumb,
+        RightThumb = Right_Thumb,
+        LeftShoulder = Left_Shoulder,
+        RightShoulder = Right_Shoulder
     }
 
     [Flags]
@@ -134,6 +142,55 @@ namespace Obvavia.LLII_Core.Util.XInput
         public byte HidCode;
     }
 
+
+    // XINPUT_STATE
+    [StructLayout(LayoutKind.Explicit)]
+    public struct XInputState
+    {
+        [FieldOffset(0)]
+        public int PacketNumber;
+        [FieldOffset(4)]
+        public XInputGamepad Gamepad;
+    }
+
+    // XINPUT_GAMEPAD
+    [StructLayout(LayoutKind.Explicit)]
+    public struct XInputGamepad
+    {
+        [FieldOffset(0)]
+        [MarshalAs(UnmanagedType.I2)]
+        public short wButtons;
+        [FieldOffset(2)]
+        [MarshalAs(UnmanagedType.I1)]
+        public byte bLeftTrigger;
+        [FieldOffset(3)]
+        [MarshalAs(UnmanagedType.I1)]
+        public byte bRightTrigger;
+        [FieldOffset(4)]
+        [MarshalAs(UnmanagedType.I2)]
+        public short sThumbLX;
+        [FieldOffset(6)]
+        [MarshalAs(UnmanagedType.I2)]
+        public short sThumbLY;
+        [FieldOffset(8)]
+        [MarshalAs(UnmanagedType.I2)]
+        public short sThumbRX;
+        [FieldOffset(10)]
+        [MarshalAs(UnmanagedType.I2)]
+        public short sThumbRY;
+    }
+
+    // XINPUT_BATTERY_INFORMATION
+    [StructLayout(LayoutKind.Explicit)]
+    public struct XInputBatteryInformation
+    {
+        [FieldOffset(0)]
+        [MarshalAs(UnmanagedType.I1)]
+        public byte BatteryType;
+        [FieldOffset(1)]
+        [MarshalAs(UnmanagedType.I1)]
+        public byte BatteryLevel;
+    }
 
     // XINPUT_VIBRATION
     public struct XInputVibration

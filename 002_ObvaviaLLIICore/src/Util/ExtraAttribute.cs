@@ -1,0 +1,21 @@
+using System;
+
+namespace Obvavia.LLII_Core.Util
+{
+    /// <summary>
+    /// A display name and a description given to an enum member.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ExtraAttribute : Attribute
+    {
+        public ExtraAttribute(string name, string description)
+        {
+            Name = name;
+            Description = description;
+        }
+
+        public string Name { get; private set; }
+
+        public string Description { get; private set; }
+    }
+}
