@@ -360,7 +360,7 @@ namespace Obvavia.LLII_Core.Find {
 									connection.SendGetString("PPLVER", ref answer);
 									if (answer != null) {
 
-										string[] parts = answer.Split();
+										string[] parts = answer.Split('\t');
 										if (parts.Length >= 3) {
 											hasAccCANVersion = true;
 											accCANVersion = new Version(answer.Replace('\t', '.'));
