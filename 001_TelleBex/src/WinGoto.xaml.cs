@@ -1,5 +1,4 @@
 using Obvavia.LLII_Core;
-using Obvavia.LLII_Core.Events;
 using Obvavia.LLII_Core.Util;
 using System;
 using System.Threading;

@@ -1,6 +1,5 @@
 using TelleBex.UI_Classes;
 using Obvavia.LLII_Core;
-using Obvavia.LLII_Core.Events;
 using Obvavia.LLII_Core.Util;
 using System;
 using System.Threading;

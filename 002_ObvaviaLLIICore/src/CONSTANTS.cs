@@ -19,6 +19,12 @@ namespace Obvavia.LLII_Core {
     {
         public byte Run;
         public byte Standby;
+
+        public Current_Type(byte run, byte standby)
+        {
+            Run = run;
+            Standby = standby;
+        }
     }
 
     public enum DAC_Source_t

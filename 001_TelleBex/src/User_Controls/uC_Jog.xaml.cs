@@ -1,5 +1,4 @@
 using Obvavia.LLII_Core;
-using Obvavia.LLII_Core.Exceptions;
 using Obvavia.LLII_Core.Util;
 using System;
 using System.Threading;

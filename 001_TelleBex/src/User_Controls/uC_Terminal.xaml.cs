@@ -1,4 +1,3 @@
-using Obvavia.LLII_Core.CardConnections;
 using System;
 using System.Linq;
 using System.Windows;

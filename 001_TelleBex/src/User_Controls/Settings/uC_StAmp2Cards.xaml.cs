@@ -1,7 +1,6 @@
 using TelleBex.Properties;
 using TelleBex.UI_Classes;
 using Obvavia.LLII_Core;
-using Obvavia.LLII_Update;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
