@@ -5,7 +5,7 @@ using Obvavia.LLII_Core.Find;
 using Obvavia.Update.Enums;
 using Xunit;
 
-namespace TelleBex.Tests.Core
+namespace TelleBex.Tests.LLIICore
 {
     public class FinderTests
     {

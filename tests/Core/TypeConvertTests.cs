@@ -5,7 +5,7 @@ using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
 using Xunit;
 
-namespace TelleBex.Tests.Core
+namespace TelleBex.Tests.LLIICore
 {
     public class TypeConvertTests
     {

@@ -2,7 +2,7 @@ using Obvavia.LLII_Core.Util;
 using Xunit;
 using CoreLib = Obvavia.LLII_Core.Core;
 
-namespace TelleBex.Tests.Core
+namespace TelleBex.Tests.LLIICore
 {
     public class UnitConvertTests
     {
