@@ -47,13 +47,8 @@ namespace Obvavia.Update
         #region Constructors
 
         public Updater()
-            : this(new FileManager())
         {
-        }
-
-        public Updater(FileManager manager)
-        {
-            _Manager = manager;
+            _Manager = new FileManager();
         }
 
         #endregion
@@ -84,14 +79,6 @@ namespace Obvavia.Update
                 _Status = value;
                 NotifyPropertyChanged("Status");
             }
-        }
-
-        /// <summary>
-        /// Where the update is.
-        /// </summary>
-        public UpdaterStates State
-        {
-            get { return _State; }
         }
 
         /// <summary>

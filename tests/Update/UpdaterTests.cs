@@ -11,7 +11,7 @@ namespace TelleBex.Tests.Update
 {
     public class UpdaterTests : IDisposable
     {
-        private readonly string _Dir = Path.Combine(Path.GetTempPath(), "fw" + Guid.NewGuid().ToString("N"));
+        private readonly string _Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileManager.FOLDER);
         private readonly Updater _Updater;
 
         public UpdaterTests()
@@ -22,7 +22,7 @@ namespace TelleBex.Tests.Update
             File.WriteAllText(Path.Combine(_Dir, "AccCan_1_02.hex"), ":0400000001020304F3");
             File.WriteAllText(Path.Combine(_Dir, "MC4_1_00.a20"), "S10500101234A4");
             File.WriteAllText(Path.Combine(_Dir, "MC4_1_01.a20"), "S105001056781C");
-            _Updater = new Updater(new FileManager(_Dir));
+            _Updater = new Updater();
         }
 
         public void Dispose()
@@ -57,13 +57,12 @@ namespace TelleBex.Tests.Update
 
             Assert.Equal(new[] { "COM5", "COM1" }, _Updater.Errors.Select(e => e.Port));
             Assert.Equal(new[] { "ACC CAN File Not Loaded", "H8 File Not Loaded" }, _Updater.Errors.Select(e => e.Message));
-            Assert.Equal(UpdaterStates.Finished, _Updater.State);
         }
 
         [Fact]
         public void ForceProgramGetsTheNewestFileOfATypeTheA20NameRuleDoesNotKnow()
         {
-            A20File file = (A20File)new FileManager(_Dir).GetLatestFile(DeviceType.MC4);
+            A20File file = (A20File)new FileManager().GetLatestFile(DeviceType.MC4);
             Assert.True(file.Loaded, file.Error);
             Assert.Equal(0x56, file.GetCode()[0x10]);
         }

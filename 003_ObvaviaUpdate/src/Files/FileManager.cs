@@ -26,12 +26,8 @@ namespace Obvavia.Update.Files
         #region Constructors
 
         public FileManager()
-            : this(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FOLDER))
         {
-        }
-
-        public FileManager(string folder)
-        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FOLDER);
             if (!Directory.Exists(folder))
                 return;
 
