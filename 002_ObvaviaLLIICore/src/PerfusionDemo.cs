@@ -119,6 +119,9 @@ namespace Obvavia.LLII_Core
                     case "DESC":
                         Response = "Demo Perfusion";
                         break;
+                    case "SPEED":
+                        Response = StoredSpeeds();
+                        break;
                 }
             }
 

@@ -1,6 +1,7 @@
 using TelleBex.Backend;
 using TelleBex.User_Controls.Misc;
 using TelleBex.Util;
+using Obvavia.LLII_Core;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,11 +47,11 @@ namespace TelleBex.User_Controls
 
         }
 
-        private void ValveChanged(object sender, ValveChangedEventArgs e)
+        private void ValveChanged(object sender, ValveEventArgs e)
         {
 
             ushort mask = (ushort)((ushort)ValveState & (ushort)0x300);
-            ushort valve = (ushort)e.WhichValve;
+            ushort valve = (ushort)e.Valve;
 
             if (Banks == 1)
             {
@@ -78,11 +79,11 @@ namespace TelleBex.User_Controls
             RefreshValveState();
 
         }
-        private void TwoWayValveChanged(object sender, ValveChangedEventArgs e)
+        private void TwoWayValveChanged(object sender, ValveEventArgs e)
         {
             ushort changedValveState = ValveState;
 
-            ushort whichValve = (ushort)e.WhichValve;
+            ushort whichValve = (ushort)e.Valve;
 
             changedValveState = (ushort)(changedValveState & (ushort)~(1 << whichValve));
 
