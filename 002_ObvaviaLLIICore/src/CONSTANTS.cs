@@ -61,10 +61,10 @@ namespace Obvavia.LLII_Core {
         Edge_ACTIVELOW,
         [Description("U")]
         Edge_UNKNOWN,
-        PosPos,
-        PosNeg,
-        NegNeg,
-        NegPos,
+        PosPos = Edge_RISING,
+        PosNeg = Edge_ACTIVEHIGH,
+        NegNeg = Edge_FALLING,
+        NegPos = Edge_ACTIVELOW,
     }
     
     public enum FollowMode {
