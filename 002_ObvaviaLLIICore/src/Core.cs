@@ -137,6 +137,11 @@ namespace Obvavia.LLII_Core
             demo_5.Connect("DEMO5", 38400);
             PerfusionCard perfusion = new PerfusionCard(demo_5);
             Cards.Add(perfusion);
+
+            StAmp2Demo demo_6 = new StAmp2Demo();
+            demo_6.Connect("DEMO6", 38400);
+            StAmp2Card stamp = new StAmp2Card(demo_6);
+            Cards.Add(stamp);
         }
 
         public static void SortCards()
