@@ -84,6 +84,16 @@ namespace TelleBex.Tests.LLIICore
         }
 
         [Fact]
+        public void StAmpIICardIsFound()
+        {
+            var port = new ScriptedPort(new Dictionary<string, string>
+            {
+                { "W8KE", "E,1" }, { "OBVAVIA", "Y519" }, { "TYPE", "41" }, { "TYPE 41.01", "A" }, { "PPLVER", "E,1" }, { "VER", "0.0" }
+            });
+            Assert.Equal(DeviceType.StAmp2, Finder.Search(port).Type);
+        }
+
+        [Fact]
         public void SilentOrIgnoredPortFindsNothing()
         {
             Assert.False(Finder.Search(new ScriptedPort(new Dictionary<string, string>())).Found);

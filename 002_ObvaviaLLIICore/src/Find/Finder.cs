@@ -448,6 +448,9 @@ namespace Obvavia.LLII_Core.Find {
 			if (_type >= 401 && _type <= 499) {
 				return DeviceType.Heater2;
 			}
+			if (_type >= 4000 && _type <= 4401) { // StAmp II: TYPE 40 to 44 (UpdateSTM32); the search makes 41 into 41.01
+				return DeviceType.StAmp2;
+			}
 			return DeviceType.Unknown;
 
 		}
