@@ -1,5 +1,11 @@
-// PLACEHOLDER until issue 10 writes it (IMotionCard.Points).
+using System.Collections.ObjectModel;
+
 namespace Obvavia.LLII_Core
 {
-    public class PointsView { }
+    /// <summary>
+    /// The points a motion card has stored, as the program lists them.
+    /// </summary>
+    public class PointsView : ObservableCollection<PointView>
+    {
+    }
 }
