@@ -1133,10 +1133,13 @@ namespace Obvavia.LLII_Core
             UpdateJSpeed();
 
             UpdateJSSpeed();
+            UpdateTrapezoid();
 
             UpdateStepSize();
 
             UpdateFixedHomeIn();
+            UpdateHomeInPos();
+            UpdateHomeOutPos();
 
             UpdateOffset();
 
@@ -1211,6 +1214,7 @@ namespace Obvavia.LLII_Core
             UpdateObj2Desc();
 
             UpdateUStep();
+            UpdateScale();
 
             UpdateAxisTypeX();
 
