@@ -75,7 +75,7 @@ namespace TelleBex
 
         private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals(nameof(Settings.KeepOnTop)))
+            if (e.PropertyName.Equals(nameof(LL2Settings.Settings.KeepOnTop)))
             {
                 UpdateTopmost();
             }

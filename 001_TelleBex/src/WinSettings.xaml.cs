@@ -8,7 +8,7 @@ namespace TelleBex
     using System.Windows.Controls;
     using System.Windows.Threading;
 
-    using TelleBex.Backend.LL2Control;
+    using static TelleBex.Backend.LL2Control;
     using TelleBex.UI_Classes;
     using TelleBex.User_Controls.Settings;
     using Obvavia.LLII_Core;

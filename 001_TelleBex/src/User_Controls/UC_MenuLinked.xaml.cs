@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using TelleBex.Backend;
-using TelleBex.Backend.LL2Control;
+using static TelleBex.Backend.LL2Control;
 using TelleBex.UI_Classes;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
@@ -14,6 +14,8 @@ namespace TelleBex.User_Controls
     /// </summary>
     public partial class uC_MenuLinked : UserControl
     {
+        // Settings is the program's settings here, not the namespace User_Controls.Settings.
+        private static Backend.LL2Settings Settings { get { return Backend.LL2Control.Settings; } }
         private MenuFunctions CurrentFunctions;
 
         private uint _DevMode;

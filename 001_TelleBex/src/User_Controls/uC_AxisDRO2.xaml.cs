@@ -6,6 +6,8 @@ using System.Windows.Controls;
 
 namespace TelleBex.User_Controls
 {
+    using Util = Obvavia.LLII_Core.Util; // Util.FollowController
+
     /// <summary>
     /// Interaction logic for uC_DRO2.xaml
     /// </summary>

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 
-using TelleBex.Backend.LL2Control;
+using static TelleBex.Backend.LL2Control;
 
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
@@ -17,6 +17,8 @@ namespace TelleBex.User_Controls
     /// </summary>
     public partial class uC_Graph2 : UserControl
     {
+        // Settings is the program's settings here, not the namespace User_Controls.Settings.
+        private static Backend.LL2Settings Settings { get { return Backend.LL2Control.Settings; } }
         private Heater2Card? DisplayCard = null;
 
         private DateTime _Start;

@@ -17,7 +17,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms.Integration;
 using System.Drawing;
 using System.Timers;
-using TelleBex.Backend.LL2Control;
+using static TelleBex.Backend.LL2Control;
 using System.Linq.Expressions;
 using System.Threading;
 using System.IO;
@@ -30,6 +30,8 @@ namespace TelleBex.User_Controls
     /// </summary>
     public partial class uC_M2Temperatures : System.Windows.Controls.UserControl
     {
+        // Settings is the program's settings here, not the namespace User_Controls.Settings.
+        private static Backend.LL2Settings Settings { get { return Backend.LL2Control.Settings; } }
         
         Queue<M2TempPoint> toDraw = new Queue<M2TempPoint>();
         List<M2TempPoint> _History = new List<M2TempPoint>();

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using TelleBex.Backend.LL2Control;
+using static TelleBex.Backend.LL2Control;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
 using TelleBex.UI_Classes;

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using TelleBex.Properties;
 using TelleBex.UI_Classes;
-using TelleBex.Backend.LL2Control;
+using static TelleBex.Backend.LL2Control;
 using System.Reflection;
 
 namespace TelleBex.User_Controls.Settings

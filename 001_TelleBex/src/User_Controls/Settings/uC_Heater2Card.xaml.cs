@@ -8,10 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TelleBex.Backend;
 using TelleBex.UI_Classes;
-using Util = Obvavia.LLII_Core.Util;
 
 
 namespace TelleBex.User_Controls.Settings {
+    using Util = Obvavia.LLII_Core.Util; // inside the namespace: TelleBex.Util would hide it outside
+
     /// <summary>
     /// Interaction logic for uC_Heater2Card.xaml
     /// </summary>
