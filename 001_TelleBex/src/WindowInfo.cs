@@ -19,6 +19,10 @@ namespace TelleBex {
         private const int DEFAULT_WIDTH = 650;
         private const int DEFAULT_HEIGHT = 500;
 
+        private double m_X;
+        private double m_Y;
+        private double m_Width;
+        private double m_Height;
         private List<string> m_Ports = new List<string>();
         // The open MainWindow. Held as object so that the saved settings load where WPF is not (the tests run
         // under Mono): a field of a window type would make the runtime load WPF with this class.
@@ -51,10 +55,11 @@ namespace TelleBex {
         public event Action<WindowInfo> AtFront;
         public event Action<WindowInfo> StartDrag;
 
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        // Set while the window is open, they move it (WindowsControl.StartWindows places a window after opening it).
+        public double X { get { return m_X; } set { m_X = value; if (Started) { Place(); } } }
+        public double Y { get { return m_Y; } set { m_Y = value; if (Started) { Place(); } } }
+        public double Width { get { return m_Width; } set { m_Width = value; if (Started) { Place(); } } }
+        public double Height { get { return m_Height; } set { m_Height = value; if (Started) { Place(); } } }
         public bool Maximized { get; set; }
 
         [XmlArrayItem("Port")]
@@ -108,9 +113,9 @@ namespace TelleBex {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 MainWindow win = new MainWindow(cards, X, Y, Width, Height, Maximized);
-                win.SizeDataChanged += (w, h) => { Width = w; Height = h; };
+                win.SizeDataChanged += (w, h) => { m_Width = w; m_Height = h; };
                 win.MaximizedChanged += max => Maximized = max;
-                win.LocationDataChanged += (x, y) => { X = x; Y = y; };
+                win.LocationDataChanged += (x, y) => { m_X = x; m_Y = y; };
                 win.AtFront += () => AtFront?.Invoke(this);
                 win.StartDrag += card =>
                 {
@@ -121,6 +126,18 @@ namespace TelleBex {
                 m_Window = win;
                 m_Ports = new List<string>(win.Ports());
                 win.Show();
+            }));
+        }
+
+        private void Place()
+        {
+            MainWindow win = Window;
+            win.Dispatcher.Invoke(new Action(() =>
+            {
+                win.Left = m_X;
+                win.Top = m_Y;
+                win.Width = m_Width;
+                win.Height = m_Height;
             }));
         }
 
