@@ -638,7 +638,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public void SetPosition(Axis a, int position)
         {
             M2Axis axist = GetAxis(a);
-            if (axist.Reverse)
+            if (!axist.Reverse)
                 position = -position;
             axist.Offset = ApproachCalculatePosition(a) + axist.Offset - position;
         }
@@ -1022,6 +1022,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     }
                     finish = false;
                 }
+                else finish = true;//Every axis has come to rest
 
                 if (_X.PositiveLimit)
                 {
