@@ -137,6 +137,10 @@ namespace Obvavia.LLII_Core
             demo_5.Connect("DEMO5", 38400);
             PerfusionCard perfusion = new PerfusionCard(demo_5);
             Cards.Add(perfusion);
+
+            Demo_2.Cards.Motion_2.M2DemoCard demo_6 = new Demo_2.Cards.Motion_2.M2DemoCard();
+            demo_6.Connect("DEMO6", 38400);
+            Cards.Add(new Motion2Card(demo_6, true));
         }
 
         public static void SortCards()

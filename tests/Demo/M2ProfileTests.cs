@@ -39,14 +39,14 @@ namespace TelleBex.Tests.Demo
         public void MoveSpeedsUpGraduallyReachesItsTargetAndStops()
         {
             M2StepperDrive drive = NewDrive();
-            drive.MoveToXYZ(30000, -40000, 120000);
+            drive.MoveToXYZ(1000, 2000, -3000);
             int[] steps = Run(drive);
 
-            Assert.True(drive.GetCurrentPosition() == new Position { X = 30000, Y = -40000, Z = 120000 });
+            Assert.True(drive.GetCurrentPosition() == new Position { X = 1000, Y = 2000, Z = -3000 });
             Assert.True(steps[0] < steps[3] && steps[3] < steps[10]);//The acceleration ramps up
             drive.Tick();
             Assert.False(drive.IsMoving);
-            Assert.Equal(30000, drive.GetCurrentPosition().X);
+            Assert.Equal(1000, drive.GetCurrentPosition().X);
         }
 
         [Fact]

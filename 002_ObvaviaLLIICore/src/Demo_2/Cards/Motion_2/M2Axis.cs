@@ -5,26 +5,23 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
     /// <summary>
     /// One simulated motor of the second-generation motion card. The position is counted in steps from 0 to
     /// <see cref="Travel"/>; the soft limits <see cref="Lowl"/>/<see cref="Highl"/> are the ends of the travel in 1/65535ths
-    /// (as the limit sensor reads them), and a move stops there. Velocities are in steps per tick.
+    /// (as the limit sensor reads them), and a move stops there. Target velocities are in steps per second.
     /// </summary>
     public class M2Axis
     {
         private const int TRAVEL = 2000000;
 
-        private Axis _Name;
-        private int _PosNow, _Offset, _Travel, _TargetVelocity;
+        private int _PosNow, _Offset, _Travel, _TargetVelocity, _CreepLeft;
         private double _Scale, _Rest, _Velocity, _VelTop, _VelAcc;
         private bool _Reverse, _MotorReverse, _Creeping;
         private ushort _Lowl, _Highl;
         private byte _Limits;
 
-        public M2Axis(Axis name)
+        public M2Axis(Axis axis)
         {
-            _Name = name;
             ResetValues();
         }
 
-        public Axis Name { get { return _Name; } }
         /// <summary>Position in steps, 0 to <see cref="Travel"/>.</summary>
         public int PosNow { get { return _PosNow; } set { _PosNow = value; } }
         /// <summary>Steps of <see cref="PosNow"/> that read as position 0.</summary>
@@ -36,14 +33,16 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public double VelAcc { get { return _VelAcc; } set { _VelAcc = value; } }
         public double Percent { get { return (double)_PosNow / _Travel; } }
         /// <summary>User direction: false reads and drives the axis the other way.</summary>
-        public bool Reverse { get { return _Reverse; } set { _Reverse = value; } }
-        public bool MotorReverse { get { return _MotorReverse; } set { _MotorReverse = value; } }
-        /// <summary>True while the axis moves at a velocity below the first speed of a move.</summary>
-        public bool Creeping { get { return _Creeping; } set { _Creeping = value; } }
+        public bool Reverse { get { return _Reverse; } }
+        public bool MotorReverse { get { return _MotorReverse; } }
+        /// <summary>True while the axis creeps (<see cref="Creep"/>).</summary>
+        public bool Creeping { get { return _Creeping; } }
+        /// <summary>Steps the creep has still to go.</summary>
+        public int CreepRemaining { get { return _CreepLeft; } }
         public ushort Lowl { get { return _Lowl; } set { _Lowl = value; } }
         public ushort Highl { get { return _Highl; } set { _Highl = value; } }
         public int TargetVelocity { get { return _TargetVelocity; } set { _TargetVelocity = value; } }
-        public int ActualVelocity { get { return (int)Math.Round(_Velocity); } }
+        public int ActualVelocity { get { return (int)Math.Round(_Velocity * 1000 / M2Profile.TICK); } }
         /// <summary>Bit 0: at the low limit, bit 1: at the high limit.</summary>
         public byte Limits { get { return _Limits; } }
         public bool NegativeLimit { get { return (_Limits & 0x01) != 0; } }
@@ -69,6 +68,16 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
             _TargetVelocity = 0;
             _Velocity = 0;
             _Creeping = false;
+            _CreepLeft = 0;
+        }
+
+        /// <summary>
+        /// Makes the velocity move going on stop after distance steps.
+        /// </summary>
+        public void Creep(int distance)
+        {
+            _CreepLeft = Math.Abs(distance);
+            _Creeping = true;
         }
 
         /// <summary>
@@ -78,12 +87,20 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public int VelocityTick()
         {
             double top = _VelTop * M2Profile.VELSCALE, acc = _VelAcc * M2Profile.ACCSCALE;
-            double target = Math.Max(-top, Math.Min(top, _TargetVelocity));
+            double target = Math.Max(-top, Math.Min(top, _TargetVelocity * M2Profile.TICK / 1000.0));
             if (_Velocity < target)
                 _Velocity = Math.Min(_Velocity + acc, target);
             else
                 _Velocity = Math.Max(_Velocity - acc, target);
-            return Steps(_Velocity);
+            int steps = Steps(_Velocity);
+            if (_Creeping)
+            {
+                steps = Math.Sign(steps) * Math.Min(Math.Abs(steps), _CreepLeft);
+                _CreepLeft -= Math.Abs(steps);
+                if (_CreepLeft == 0)
+                    VelocityResetValues();
+            }
+            return steps;
         }
 
         /// <summary>

@@ -10,6 +10,8 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
     /// </summary>
     public class M2Profile
     {
+        /// <summary>Milliseconds of a tick.</summary>
+        public const int TICK = 10;
         /// <summary>Steps per tick of one unit of <see cref="Top"/> and <see cref="First"/>.</summary>
         public const double VELSCALE = 10;
         /// <summary>Steps per tick per tick of one unit of <see cref="Acc"/>.</summary>
@@ -19,7 +21,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         private bool _Trapezoid;
         private double _Top, _Acc, _First;
         private byte _Jerk;
-        private double _Vel, _AccNow, _Left, _AccDist, _Done;
+        private double _Vel, _AccNow, _Left, _Peak, _Done;
         private int _DoneSteps, _MoveByDist;
 
         public M2Profile()
@@ -49,13 +51,30 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         {
             if (dist <= 0)
                 return;
-            _Left = dist;
-            _Vel = 0;
-            _AccNow = 0;
-            _AccDist = 0;
             _Done = 0;
             _DoneSteps = 0;
+            //The highest speed from which the move can brake in time
+            double low = _First * VELSCALE, high = Math.Max(_Top, _First) * VELSCALE;
+            for (int i = 0; i < 20; i++)
+            {
+                _Peak = (low + high) / 2;
+                _Phase = M2_P2P_MovePhase.FirstUp;
+                _Vel = 0;
+                _AccNow = 0;
+                _Left = 0;
+                while (_Phase < M2_P2P_MovePhase.FixedVelocity)
+                {
+                    Step(ref _Phase, ref _Vel, ref _AccNow);
+                    _Left += _Vel;
+                }
+                if (_Left + Braking(_Vel, _AccNow) <= dist) low = _Peak;
+                else high = _Peak;
+            }
+            _Peak = low;
             _Phase = M2_P2P_MovePhase.FirstUp;
+            _Vel = 0;
+            _AccNow = 0;
+            _Left = dist;
         }
 
         public void Stop()
@@ -112,7 +131,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         /// </summary>
         private void Step(ref M2_P2P_MovePhase phase, ref double vel, ref double accNow)
         {
-            double top = Math.Max(_Top, _First) * VELSCALE, first = _First * VELSCALE, acc = _Acc * ACCSCALE;
+            double top = Math.Min(Math.Max(_Top, _First) * VELSCALE, _Peak), first = _First * VELSCALE, acc = _Acc * ACCSCALE;
             int ticks = (_Trapezoid || _Jerk == 0) ? 1 : _Jerk;//The acceleration ramps over this many ticks
             double ramp = acc * ticks / 2;//Speed gained while it ramps down
 
@@ -126,7 +145,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     if (accNow >= acc) phase = M2_P2P_MovePhase.FixedAcceleration;
                     break;
                 case M2_P2P_MovePhase.FixedAcceleration:
-                    if (top - vel <= ramp) phase = M2_P2P_MovePhase.Jerk2;
+                    if (top - vel <= ramp || acc <= 0) phase = M2_P2P_MovePhase.Jerk2;
                     break;
                 case M2_P2P_MovePhase.Jerk2:
                     accNow = Math.Max(accNow - acc / ticks, 0);

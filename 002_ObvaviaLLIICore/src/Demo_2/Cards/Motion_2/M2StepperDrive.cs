@@ -320,7 +320,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     _Z.Scale = 0;
                     _A.Scale = dista / dist;
                 }
-                _xyzProfile.MoveBy((int)dist);
+                _xyzProfile.MoveBy((int)Math.Round(dist));
             }
             _State = MoveState.P2P;
         }
@@ -830,7 +830,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
         public void SetDynHomeIn()
         {
-            Position cur = GetCurrentPosition();
+            Position cur = GetCurrentPositionRaw();
             if (_HomeOut != cur)
                 _HomeIn = cur;
         }
