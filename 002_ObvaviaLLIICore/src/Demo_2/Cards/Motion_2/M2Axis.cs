@@ -32,7 +32,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public double VelTop { get { return _VelTop; } set { _VelTop = value; } }
         public double VelAcc { get { return _VelAcc; } set { _VelAcc = value; } }
         public double Percent { get { return (double)_PosNow / _Travel; } }
-        /// <summary>User direction: false reads and drives the axis the other way.</summary>
+        /// <summary>User direction: false would read and drive the axis the other way (always true here).</summary>
         public bool Reverse { get { return _Reverse; } }
         public bool MotorReverse { get { return _MotorReverse; } }
         /// <summary>True while the axis creeps (<see cref="Creep"/>).</summary>

@@ -5,8 +5,9 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
     /// <summary>
     /// Jerk-limited point to point move of the simulated second-generation motion card, one tick at a time, through the
     /// phases of <see cref="M2_P2P_MovePhase"/>: from the first (start) speed the acceleration ramps up over
-    /// <see cref="Jerk"/> ticks, holds, ramps down to the top speed, and the same backwards once the distance left is the
-    /// distance used to speed up; the last steps are made at the first speed. <see cref="Trapezoid"/> ramps in one tick.
+    /// <see cref="Jerk"/> ticks, holds, ramps down at the top speed (or the highest the move can brake from in its
+    /// distance), and the same backwards when one more tick would leave too little to brake in; the last steps are made at
+    /// the first speed. <see cref="Trapezoid"/> ramps in one tick.
     /// </summary>
     public class M2Profile
     {
