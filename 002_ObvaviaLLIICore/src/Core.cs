@@ -142,6 +142,10 @@ namespace Obvavia.LLII_Core
             demo_6.Connect("DEMO6", 38400);
             StAmp2Card stamp = new StAmp2Card(demo_6);
             Cards.Add(stamp);
+
+            Demo_2.Cards.Motion_2.M2DemoCard demo_7 = new Demo_2.Cards.Motion_2.M2DemoCard();
+            demo_7.Connect("DEMO7", 38400);
+            Cards.Add(new Motion2Card(demo_7, true));
         }
 
         public static void SortCards()

@@ -12,7 +12,7 @@ namespace TelleBex.Tests.Cards
         /// <summary>
         /// Answers as a second heater card: "CMD value" stores the value and answers A, "CMD" answers the value (0 if never set).
         /// </summary>
-        private class Heater2Answers : Demo
+        private class Heater2Answers : Obvavia.LLII_Core.Demo
         {
             public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
             public readonly List<string> Sent = new List<string>();

@@ -320,7 +320,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     _Z.Scale = 0;
                     _A.Scale = dista / dist;
                 }
-                _xyzProfile.MoveBy((int)dist);
+                _xyzProfile.MoveBy((int)Math.Round(dist));
             }
             _State = MoveState.P2P;
         }
@@ -638,7 +638,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public void SetPosition(Axis a, int position)
         {
             M2Axis axist = GetAxis(a);
-            if (axist.Reverse)
+            if (!axist.Reverse)
                 position = -position;
             axist.Offset = ApproachCalculatePosition(a) + axist.Offset - position;
         }
@@ -830,7 +830,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
         public void SetDynHomeIn()
         {
-            Position cur = GetCurrentPosition();
+            Position cur = GetCurrentPositionRaw();
             if (_HomeOut != cur)
                 _HomeIn = cur;
         }
@@ -1022,6 +1022,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     }
                     finish = false;
                 }
+                else finish = true;//Every axis has come to rest
 
                 if (_X.PositiveLimit)
                 {
