@@ -114,7 +114,7 @@ namespace Obvavia.LLII_Core
             Log("<-- DEMO MODE -->");
             _Demo = true;
             MotionDemo demo = new MotionDemo(1.03);
-            demo.Connect("DEMO1", 38400);
+            demo.Connect("DEMO 1", 38400);
             MotionCard motion = new MotionCard(demo);
             Cards.Add(motion);
 
