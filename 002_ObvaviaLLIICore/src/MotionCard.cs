@@ -690,6 +690,10 @@ namespace Obvavia.LLII_Core
                 {
                     ZeroFollow();
                 }
+                if (value)
+                    FollowController.AddCard(this);
+                else
+                    FollowController.RemoveCard(this);
                 NotifyPropertyChanged("LLFollowEnable");
             }
         }
@@ -1106,7 +1110,7 @@ namespace Obvavia.LLII_Core
         /// </summary>
         public void ZeroFollow()
         {
-            IMotionCard master = Core.GetFollowCard();
+            IMotionCard master = FollowController.FollowMaster ?? Core.GetFollowCard();
             if (master == null || master == this)
             {
                 return;

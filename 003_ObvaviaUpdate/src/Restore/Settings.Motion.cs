@@ -406,7 +406,7 @@ namespace Obvavia.Update.Restore
         {
             try
             {
-                _SubType = SendLineGetByte("ACC");
+                _SubType = SendLineGetByte("SUBTYPE");
             }
             catch (Exception)
             {
