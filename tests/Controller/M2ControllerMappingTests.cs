@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Obvavia.LLII_Core;
+using Obvavia.LLII_Core.Util.XInput;
+using TelleBex.Controller;
+using Xunit;
+
+namespace TelleBex.Tests.Controller
+{
+    [Collection("Demo")]
+    public class M2ControllerMappingTests
+    {
+        private readonly Motion2Card _Card = Core.Cards.OfType<Motion2Card>().First();
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > 5000) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        private static XBoxController Controller(short leftX, ButtonFlags buttons)
+        {
+            XInputState state = new XInputState();
+            state.Gamepad.sThumbLX = leftX;
+            state.Gamepad.wButtons = (short)buttons;
+            XBoxController controller = new XBoxController();
+            controller.Update(state);
+            return controller;
+        }
+
+        [Fact]
+        public void StickMovesTheCardAtAVelocity_StopButtonStopsIt()
+        {
+            M2ControllerMapping mapping = new M2ControllerMapping
+            {
+                LeftThumb_X = M2ControllerMapping.AxisFunctions.X,
+                X_Sensitivity = 500,
+                B = M2ControllerMapping.ButtonFunctions.Stop
+            };
+            Assert.True(WaitFor(() => !_Card.IsMoving));
+            Position start = _Card.Position;
+            try
+            {
+                mapping.Process(_Card, Controller(short.MaxValue, 0));
+                Assert.True(WaitFor(() => _Card.IsMoving && _Card.PositionX > start.X));
+
+                mapping.Process(_Card, Controller(short.MaxValue, ButtonFlags.B));
+                Assert.True(WaitFor(() => !_Card.IsMoving));
+                double stopped = _Card.PositionX;
+                Thread.Sleep(300);
+                Assert.Equal(stopped, _Card.PositionX);
+            }
+            finally
+            {
+                _Card.Stop();
+                WaitFor(() => !_Card.IsMoving);
+                _Card.Position = start;
+            }
+        }
+
+        [Fact]
+        public void PollWithoutXInputFindsNoController()
+        {
+            Assert.False(new XBoxController().Poll());
+        }
+    }
+}
