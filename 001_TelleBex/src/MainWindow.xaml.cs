@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using TelleBex.Backend;
-using TelleBex.Backend.Commands;
 using TelleBex.Converters;
 using TelleBex.User_Controls;
 using TelleBex.UI_Classes;

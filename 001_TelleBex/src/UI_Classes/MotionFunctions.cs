@@ -7,8 +7,6 @@ using System.Windows.Threading;
 
 using TelleBex.Windows;
 
-using TelleBex.Classes.Util;
-
 
 namespace TelleBex.UI_Classes
 {

@@ -767,6 +767,8 @@ namespace TelleBex.User_Controls
         private void MenuItemGraph_Click(object sender, RoutedEventArgs e)
         {
             var f = CurrentFunctions as HeaterFunctions;
+            if (f != null)
+                f.Graph();
         }
 
         /// <summary>
