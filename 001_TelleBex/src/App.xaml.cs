@@ -3,7 +3,9 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using Obvavia.LLII_Core;
+using Obvavia.LLII_Server;
 using TelleBex.Backend;
+using TelleBex.Server;
 
 namespace TelleBex
 {
@@ -90,7 +92,10 @@ namespace TelleBex
                 LL2Control.Settings.WindowsControl.StartWindows();
             }));
 
-            // The command server starts here once the cards are known (issue 12).
+            // 4. The command server for other programs, on its default port; it stops when Core closes
+            LL2Server server = new LL2Server(new ServerOptions());
+            server.Start();
+            Core.Closing += server.Stop;
         }
     }
 }
