@@ -22,6 +22,11 @@ namespace TelleBex
         /// </summary>
         private const int LOG_DAYS = 30;
 
+        /// <summary>
+        /// Heater readings kept for the graphs: an hour, the heater cards reading twice a second.
+        /// </summary>
+        private const int HEATER_HISTORY = 7200;
+
         public static App Instance { get; private set; }
 
         /// <summary>
@@ -45,6 +50,7 @@ namespace TelleBex
             Core.MUnits = settings.MotionUnits;
             Core.HUnits = settings.HeaterUnits;
             Core.AutoZeroFollow = settings.AutoZeroFollow;
+            Core.HeaterHistory = HEATER_HISTORY;
             Core.Log(settings.ToString());
 
             // 2. The splash shows the search; the search waits on the splash's buttons, so it runs beside the UI
