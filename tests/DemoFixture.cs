@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
 using Obvavia.LLII_Core;
 using Xunit;
 
@@ -19,6 +21,20 @@ namespace TelleBex.Tests
         public void Dispose()
         {
             Core.DisposeCards();
+        }
+
+        /// <summary>
+        /// Waits (5 s at most) for the demo cards' timers and the cards' polling to make <paramref name="condition"/> true.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > 5000) return false;
+                Thread.Sleep(20);
+            }
+            return true;
         }
     }
 

@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using Obvavia.LLII_Core;
+using Xunit;
+
+namespace TelleBex.Tests.Cards
+{
+    [Collection("Demo")]
+    public class Motion2CardTests
+    {
+        private readonly Motion2Card _Card = Core.Cards.OfType<Motion2Card>().First();
+
+        /// <summary>
+        /// Waits until the card, polling the demo, has stopped at x, y, z (microns).
+        /// </summary>
+        private bool ArrivesAt(double x, double y, double z)
+        {
+            return DemoFixture.WaitFor(() => !_Card.IsMoving && Math.Abs(_Card.PositionX - x) < 0.01 && Math.Abs(_Card.PositionY - y) < 0.01
+                && Math.Abs(_Card.PositionZ - z) < 0.01);
+        }
+
+        [Fact]
+        public void MoveAbsolute_IsReadBackOnceTheDemoHasMoved()
+        {
+            Position start = _Card.Position;
+            _Card.MoveAbsolute(start.X + 30.5, start.Y - 10, start.Z + 20);
+            Assert.True(ArrivesAt(start.X + 30.5, start.Y - 10, start.Z + 20));
+
+            _Card.MoveAbsolute(start.X, start.Y, start.Z);
+            Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+        }
+
+        [Fact]
+        public void StoredPoints_MPlusThenMR_GoesToThePointsInTurn()
+        {
+            Position start = _Card.Position;
+            _Card.ClearPoints();
+            try
+            {
+                _Card.SavePoint();//M+ at the start
+                _Card.MoveRelative(20, 0, -10);
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z - 10));
+                _Card.SavePoint();//M+ there
+                Assert.True(DemoFixture.WaitFor(() => _Card.M2Points.Count == 2));//The on-card point list, in raw units
+                Assert.Equal(2000, _Card.M2Points[1].X - _Card.M2Points[0].X);
+                Assert.Equal(-1000, _Card.M2Points[1].Z - _Card.M2Points[0].Z);
+
+                _Card.GotoPoint();//MR after the last stored: the first
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+                _Card.GotoPoint();
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z - 10));
+            }
+            finally
+            {
+                _Card.ClearPoints();
+                _Card.MoveAbsolute(start.X, start.Y, start.Z);
+                ArrivesAt(start.X, start.Y, start.Z);
+            }
+        }
+
+        [Fact]
+        public void TopSpeed_IsKeptByTheCard()
+        {
+            double before = _Card.TopSpeed;
+            try
+            {
+                _Card.TopSpeed = 31.5;
+                _Card.Talk2Card();
+                Assert.Equal(31.5, _Card.TopSpeed);
+            }
+            finally
+            {
+                _Card.TopSpeed = before;
+            }
+        }
+    }
+}
