@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Obvavia.LLII_Core;
 using Xunit;
 
@@ -12,17 +10,6 @@ namespace TelleBex.Tests.Cards
     public class HeaterCardTests
     {
         private readonly HeaterCard _Heater = Core.Cards.OfType<HeaterCard>().First();
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > 5000) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
 
         [Fact]
         public void TargetTemperature_IsKeptByTheCard()
@@ -70,9 +57,9 @@ namespace TelleBex.Tests.Cards
             Core.HeaterHistory = 3;
             try
             {
-                Assert.True(WaitFor(() => _Heater.GetHistory().Length == 3));
+                Assert.True(DemoFixture.WaitFor(() => _Heater.GetHistory().Length == 3));
                 DateTime last = _Heater.GetHistory().Last().Time;
-                Assert.True(WaitFor(() => _Heater.GetHistory().Last().Time > last));
+                Assert.True(DemoFixture.WaitFor(() => _Heater.GetHistory().Last().Time > last));
                 HeaterPoint[] history = _Heater.GetHistory();
                 Assert.Equal(3, history.Length);
                 Assert.InRange(history.Last().BathTempDouble(), 2000, 5000);

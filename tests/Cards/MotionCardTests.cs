@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Obvavia.LLII_Core;
 using Xunit;
 
@@ -12,20 +10,9 @@ namespace TelleBex.Tests.Cards
     {
         private readonly MotionCard _Card = Core.Cards.OfType<MotionCard>().First();
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > 5000) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
-
         private bool ArrivesAt(Position target)
         {
-            return WaitFor(() => !_Card.IsMoving && _Card.Position == target);
+            return DemoFixture.WaitFor(() => !_Card.IsMoving && _Card.Position == target);
         }
 
         private static Position At(double x, double y, double z)
@@ -54,7 +41,7 @@ namespace TelleBex.Tests.Cards
         [Fact]
         public void GotoPoint_GoesBackToTheSavedPoint()
         {
-            Assert.True(WaitFor(() => !_Card.IsMoving));
+            Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
             Position saved = _Card.Position;
             try
             {

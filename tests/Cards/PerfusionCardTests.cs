@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
 using Xunit;
@@ -15,34 +13,23 @@ namespace TelleBex.Tests.Cards
     {
         private readonly PerfusionCard _Card = Core.Cards.OfType<PerfusionCard>().First();
 
-        /// <summary>
-        /// Waits a few seconds at most for the card's polling to see <paramref name="condition"/>.
-        /// </summary>
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition() && sw.ElapsedMilliseconds < 3000)
-                Thread.Sleep(20);
-            return condition();
-        }
-
         [Fact]
         public void OpenedValveAndTwoWayValveAreReadBack()
         {
             _Card.Valve = 3;
-            Assert.True(WaitFor(() => _Card.Valves() == 0x004), "valve 3");
+            Assert.True(DemoFixture.WaitFor(() => _Card.Valves() == 0x004), "valve 3");
 
             _Card.TWOpen(1);
-            Assert.True(WaitFor(() => _Card.Valves() == 0x104), "two-way 1 beside valve 3");
+            Assert.True(DemoFixture.WaitFor(() => _Card.Valves() == 0x104), "two-way 1 beside valve 3");
             _Card.TWClose(1);
 
             _Card.Banks = 2;
             _Card.Valve = 2;
-            Assert.True(WaitFor(() => _Card.Valves() == 0x022), "valves 2 and 6 in two banks");
+            Assert.True(DemoFixture.WaitFor(() => _Card.Valves() == 0x022), "valves 2 and 6 in two banks");
 
             _Card.Banks = 1;
             _Card.Valve = 1; // as the demo starts
-            Assert.True(WaitFor(() => _Card.Valves() == 0x001));
+            Assert.True(DemoFixture.WaitFor(() => _Card.Valves() == 0x001));
         }
 
         [Fact]
@@ -54,13 +41,13 @@ namespace TelleBex.Tests.Cards
                 new ProtocolStep() { ValveState = 0x10, Time = TimeSpan.FromMinutes(1) }
             };
             _Card.Start();
-            Assert.True(WaitFor(() => _Card.GetConnection().SendLineGetLine("?").Split('\t')[1] == "1" && _Card.Valves() == 0x10));
+            Assert.True(DemoFixture.WaitFor(() => _Card.GetConnection().SendLineGetLine("?").Split('\t')[1] == "1" && _Card.Valves() == 0x10));
 
             _Card.Stop();
             Assert.StartsWith("0\t0\t", _Card.GetConnection().SendLineGetLine("?"));
 
             _Card.Valve = 1; // as the demo starts
-            Assert.True(WaitFor(() => _Card.Valves() == 0x001));
+            Assert.True(DemoFixture.WaitFor(() => _Card.Valves() == 0x001));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Obvavia.LLII_Core;
@@ -13,17 +12,6 @@ namespace TelleBex.Tests.Controller
     public class M2ControllerMappingTests
     {
         private readonly Motion2Card _Card = Core.Cards.OfType<Motion2Card>().First();
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > 5000) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
 
         private static XBoxController Controller(short leftX, ButtonFlags buttons)
         {
@@ -44,15 +32,15 @@ namespace TelleBex.Tests.Controller
                 X_Sensitivity = 500,
                 B = M2ControllerMapping.ButtonFunctions.Stop
             };
-            Assert.True(WaitFor(() => !_Card.IsMoving));
+            Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
             Position start = _Card.Position;
             try
             {
                 mapping.Process(_Card, Controller(short.MaxValue, 0));
-                Assert.True(WaitFor(() => _Card.IsMoving && _Card.PositionX > start.X));
+                Assert.True(DemoFixture.WaitFor(() => _Card.IsMoving && _Card.PositionX > start.X));
 
                 mapping.Process(_Card, Controller(short.MaxValue, ButtonFlags.B));
-                Assert.True(WaitFor(() => !_Card.IsMoving));
+                Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
                 double stopped = _Card.PositionX;
                 Thread.Sleep(300);
                 Assert.Equal(stopped, _Card.PositionX);
@@ -60,7 +48,7 @@ namespace TelleBex.Tests.Controller
             finally
             {
                 _Card.Stop();
-                WaitFor(() => !_Card.IsMoving);
+                DemoFixture.WaitFor(() => !_Card.IsMoving);
                 _Card.Position = start;
             }
         }
