@@ -260,9 +260,9 @@ namespace Obvavia.LLII_Core
         /// </summary>
         public bool IsManipulator { get => CanApproach(); }
         /// <summary>
-        /// True for the stages: cards that are neither a manipulator, a condenser nor a sauron turret.
+        /// True for the microscope stages (<see cref="SubTypeExtensions.IsStage"/>).
         /// </summary>
-        public bool IsStage { get => !IsManipulator && Type != 112 && Type != 121; }
+        public bool IsStage { get => ((SubType_t)Type).IsStage(); }
         /// <summary>
         /// True for the IVM Mini, which approaches with its own A axis.
         /// </summary>

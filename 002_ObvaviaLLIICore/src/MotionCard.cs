@@ -154,9 +154,9 @@ namespace Obvavia.LLII_Core
         public bool IsManipulator { get => CanApproach(); }
 
         /// <summary>
-        /// True for the stages: cards that are neither a manipulator nor a condenser.
+        /// True for the microscope stages (<see cref="SubTypeExtensions.IsStage"/>).
         /// </summary>
-        public bool IsStage { get => !IsManipulator && Type != 112; }
+        public bool IsStage { get => ((SubType_t)Type).IsStage(); }
 
         #endregion
 
