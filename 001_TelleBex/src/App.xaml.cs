@@ -3,7 +3,9 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using Obvavia.LLII_Core;
+using Obvavia.LLII_Server;
 using TelleBex.Backend;
+using TelleBex.Server;
 
 namespace TelleBex
 {
@@ -19,6 +21,11 @@ namespace TelleBex
         /// Days a log file is kept.
         /// </summary>
         private const int LOG_DAYS = 30;
+
+        /// <summary>
+        /// Heater readings kept for the graphs: an hour, the heater cards reading twice a second.
+        /// </summary>
+        private const int HEATER_HISTORY = 7200;
 
         public static App Instance { get; private set; }
 
@@ -43,6 +50,7 @@ namespace TelleBex
             Core.MUnits = settings.MotionUnits;
             Core.HUnits = settings.HeaterUnits;
             Core.AutoZeroFollow = settings.AutoZeroFollow;
+            Core.HeaterHistory = HEATER_HISTORY;
             Core.Log(settings.ToString());
 
             // 2. The splash shows the search; the search waits on the splash's buttons, so it runs beside the UI
@@ -90,7 +98,10 @@ namespace TelleBex
                 LL2Control.Settings.WindowsControl.StartWindows();
             }));
 
-            // The command server starts here once the cards are known (issue 12).
+            // 4. The command server for other programs, on its default port; it stops when Core closes
+            LL2Server server = new LL2Server(new ServerOptions());
+            server.Start();
+            Core.Closing += server.Stop;
         }
     }
 }
