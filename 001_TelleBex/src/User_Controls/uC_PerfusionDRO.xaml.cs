@@ -22,34 +22,34 @@ namespace TelleBex.User_Controls
             InitializeComponent();
 
             // Setup event handlers
-            Valve1.Valve = (uint)1;
+            Valve1.Valve = (ushort)1;
             Valve1.OpenedClick += ValveOpened;
             Valve1.ClosedClick += ValveClosed;
-            Valve2.Valve = (uint)2;
+            Valve2.Valve = (ushort)2;
             Valve2.OpenedClick += ValveOpened;
             Valve2.ClosedClick += ValveClosed;
-            Valve3.Valve = (uint)3;
+            Valve3.Valve = (ushort)3;
             Valve3.OpenedClick += ValveOpened;
             Valve3.ClosedClick += ValveClosed;
-            Valve4.Valve = (uint)4;
+            Valve4.Valve = (ushort)4;
             Valve4.OpenedClick += ValveOpened;
             Valve4.ClosedClick += ValveClosed;
-            Valve5.Valve = (uint)5;
+            Valve5.Valve = (ushort)5;
             Valve5.OpenedClick += ValveOpened;
             Valve5.ClosedClick += ValveClosed;
-            Valve6.Valve = (uint)6;
+            Valve6.Valve = (ushort)6;
             Valve6.OpenedClick += ValveOpened;
             Valve6.ClosedClick += ValveClosed;
-            Valve7.Valve = (uint)7;
+            Valve7.Valve = (ushort)7;
             Valve7.OpenedClick += ValveOpened;
             Valve7.ClosedClick += ValveClosed;
-            Valve8.Valve = (uint)8;
+            Valve8.Valve = (ushort)8;
             Valve8.OpenedClick += ValveOpened;
             Valve8.ClosedClick += ValveClosed;
-            TWValve1.Valve = (uint)1;
+            TWValve1.Valve = (ushort)1;
             TWValve1.OpenedClick += TWValveOpened;
             TWValve1.ClosedClick += TWValveClosed;
-            TWValve2.Valve = (uint)2;
+            TWValve2.Valve = (ushort)2;
             TWValve2.OpenedClick += TWValveOpened;
             TWValve2.ClosedClick += TWValveClosed;
 
