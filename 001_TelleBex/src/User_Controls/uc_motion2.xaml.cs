@@ -1,7 +1,6 @@
 using TelleBex.Backend;
 using TelleBex.Converters;
 using TelleBex.UI_Classes;
-using TelleBex.Util;
 using Obvavia.LLII_Core;
 using System;
 using System.Windows;

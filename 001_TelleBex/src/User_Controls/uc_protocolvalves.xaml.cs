@@ -1,6 +1,5 @@
 using TelleBex.Backend;
 using TelleBex.User_Controls.Misc;
-using TelleBex.Util;
 using Obvavia.LLII_Core;
 using System;
 using System.Windows;

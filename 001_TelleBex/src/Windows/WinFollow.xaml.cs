@@ -12,7 +12,6 @@ namespace TelleBex.Windows
     using User_Controls.Misc;
     using LL2Control = TelleBex.Backend.LL2Control;
     using UI_Classes;
-    using ToggleSwitch;
     using MaterialDesignThemes.Wpf;
 
     /// <summary>

@@ -85,6 +85,17 @@ namespace TelleBex.User_Controls.Misc
             }
         }
 
+        /// <summary>
+        /// The value in microns, as the 16-bit number a card takes
+        /// </summary>
+        public ushort Micron16
+        {
+            get
+            {
+                return Convert.ToUInt16(MicronValue);
+            }
+        }
+
         public double MilliValue
         {
             get

@@ -138,6 +138,19 @@ namespace TelleBex.User_Controls.Settings {
             }
         }
 
+        /// <summary>
+        /// A type the user picks brings its defaults, and its name where the description was the old type's name
+        /// </summary>
+        private void cboxType_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            if (typeUserChanged) {
+                string desc = GetTypeFromCombo().ToDescription();
+                if (stbDesc.StringValue == _CurrentDesc)
+                    stbDesc.TextContent = desc;
+                _CurrentDesc = desc;
+                Defaults();
+            }
+        }
+
         private void SetValveOnStateCombo() {
             switch (DisplayCard.VMode) {
             case ValveMode.MODE_NONE:

@@ -99,6 +99,21 @@ namespace TelleBex.User_Controls.Settings
             }
             return Obvavia.LLII_Core.SubType_t.Heater1000;
         }
+
+        /// <summary>
+        /// A type the user picks brings its defaults, and its name where the description was the old type's name
+        /// </summary>
+        private void cboxType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (typeUserChanged)
+            {
+                string desc = GetTypeFromCombo().ToDescription();
+                if (stbDesc.StringValue == _CurrentDesc)
+                    stbDesc.TextContent = desc;
+                _CurrentDesc = desc;
+                Defaults();
+            }
+        }
         #endregion
 
         public void Defaults()

@@ -521,6 +521,20 @@ namespace TelleBex.User_Controls.Settings {
 				this.Defaults();
 			}
 		}
+		/// <summary>
+		/// A type the user picks brings its defaults and options, and its name where the description was the old type's name
+		/// </summary>
+		private void cboxType_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+			if (typeUserChanged) {
+				string desc = GetTypeFromCombo().ToDescription();
+				if (stbDesc.StringValue == _CurrentDesc) {
+					stbDesc.TextContent = desc;
+				}
+				_CurrentDesc = desc;
+				SetUIForCardType(GetTypeFromCombo());
+				this.Defaults();
+			}
+		}
 		private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
 			SetUIForProfile();
 		}

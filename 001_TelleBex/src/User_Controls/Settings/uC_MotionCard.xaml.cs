@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.Windows.Input;
 using Obvavia.LLII_Core.Util;
 using System.Windows.Threading;
-using TelleBex.UI_Classes.DataWindow;
 using System.Windows.Media.Animation;
 using MaterialDesignThemes.Wpf;
 using TelleBex.User_Controls.Misc;
@@ -764,6 +763,23 @@ namespace TelleBex.User_Controls.Settings
         {
             if (typeUserChanged)
             {
+                Defaults();
+            }
+        }
+
+        /// <summary>
+        /// A type the user picks brings its defaults and options, and its name where the description was the old type's name
+        /// </summary>
+        private void cboxType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (typeUserChanged)
+            {
+                string desc = GetTypeFromCombo().ToDescription();
+                if (stbDesc.StringValue == _CurrentDesc)
+                    stbDesc.TextContent = desc;
+                _CurrentDesc = desc;
+                SetUIForCardType(GetTypeFromCombo());
+                StageTypeVisibility();
                 Defaults();
             }
         }
