@@ -230,6 +230,11 @@ namespace Obvavia.LLII_Core {
         WS_117 = IVM_MINI,
         WS_70_118 = SLICE_SCOPE_2,
         WS_119 = IVM_3000,
+        C_HEATER_SGL = H2_RESISTIVE,
+        C_HEATER_RSTAT = H2_PELTIER,
+        C_HEATER_DUAL = H2_SLICEMATE,
+        C_HEATER_OPEN_V = H2_OBVAVIA_LOW,
+        C_HEATER_CLAMP_V = H2_OBVAVIA_HIGH,
 
         // Types the program names that have no number above.
         ASI_XFocus = 5000,
@@ -243,11 +248,6 @@ namespace Obvavia.LLII_Core {
         Heater1000,
         Heater1500,
         Heater2000,
-        C_HEATER_SGL,
-        C_HEATER_RSTAT,
-        C_HEATER_DUAL,
-        C_HEATER_OPEN_V,
-        C_HEATER_CLAMP_V,
         MotionClassic,
         Motion2,
         MC4000,
