@@ -13,33 +13,22 @@ namespace TelleBex.Tests.Controller
     {
         private readonly Motion2Card _Card = Core.Cards.OfType<Motion2Card>().First();
 
-        private static XBoxController Controller(short leftX, ButtonFlags buttons)
-        {
-            XInputState state = new XInputState();
-            state.Gamepad.sThumbLX = leftX;
-            state.Gamepad.wButtons = (short)buttons;
-            XBoxController controller = new XBoxController();
-            controller.Update(state);
-            return controller;
-        }
-
         [Fact]
         public void StickMovesTheCardAtAVelocity_StopButtonStopsIt()
         {
             M2ControllerMapping mapping = new M2ControllerMapping
             {
                 LeftThumb_X = M2ControllerMapping.AxisFunctions.X,
-                X_Sensitivity = 500,
-                B = M2ControllerMapping.ButtonFunctions.Stop
+                X_Sensitivity = 500
             };
             Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
             Position start = _Card.Position;
             try
             {
-                mapping.Process(_Card, Controller(short.MaxValue, 0));
+                mapping.ProformAxis(_Card, new StickVector(short.MaxValue, 0, 7849), new StickVector(0, 0, 0), 0, 0);
                 Assert.True(DemoFixture.WaitFor(() => _Card.IsMoving && _Card.PositionX > start.X));
 
-                mapping.Process(_Card, Controller(short.MaxValue, ButtonFlags.B));
+                mapping.ProformButton(_Card, M2ControllerMapping.ButtonFunctions.Stop);
                 Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
                 double stopped = _Card.PositionX;
                 Thread.Sleep(300);

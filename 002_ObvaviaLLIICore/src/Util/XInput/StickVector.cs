@@ -9,18 +9,18 @@ namespace Obvavia.LLII_Core.Util.XInput
     {
         private const double MAX = 32767;
 
+        private readonly double _DeadZone;
+
         public StickVector(double x, double y, double deadZone)
         {
             X = x;
             Y = y;
-            DeadZone = deadZone;
+            _DeadZone = deadZone;
         }
 
         public double X { get; }
 
         public double Y { get; }
-
-        public double DeadZone { get; }
 
         /// <summary>
         /// The deflection with the dead zone taken out: 0, 0 inside the dead zone, outside it the distance past the dead zone
@@ -29,10 +29,10 @@ namespace Obvavia.LLII_Core.Util.XInput
         public StickVector CorrectedXY()
         {
             double magnitude = Math.Sqrt(X * X + Y * Y);
-            if (magnitude <= DeadZone)
+            if (magnitude <= _DeadZone)
                 return new StickVector(0, 0, 0);
 
-            double scale = (Math.Min(magnitude, MAX) - DeadZone) / (MAX - DeadZone) / magnitude;
+            double scale = (Math.Min(magnitude, MAX) - _DeadZone) / (MAX - _DeadZone) / magnitude;
             return new StickVector(X * scale, Y * scale, 0);
         }
     }

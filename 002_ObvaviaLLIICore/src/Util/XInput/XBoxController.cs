@@ -3,7 +3,7 @@ using System;
 namespace Obvavia.LLII_Core.Util.XInput
 {
     /// <summary>
-    /// An Xbox controller read through XInput: Poll() reads its state, the properties give the sticks, triggers and buttons
+    /// The first Xbox controller, read through XInput: Poll() reads its state, the properties give the sticks, triggers and buttons
     /// of the last state read.
     /// </summary>
     public class XBoxController
@@ -13,16 +13,7 @@ namespace Obvavia.LLII_Core.Util.XInput
         private const double LEFT_DEAD_ZONE = 7849;
         private const double RIGHT_DEAD_ZONE = 8689;
 
-        private readonly int _UserIndex;
         private XInputState _State;
-
-        /// <summary>
-        /// The controller of a player, 0 - 3.
-        /// </summary>
-        public XBoxController(int userIndex = 0)
-        {
-            _UserIndex = userIndex;
-        }
 
         /// <summary>
         /// Reads the state of the controller. False when there is no controller, also where XInput itself is missing.
@@ -32,7 +23,7 @@ namespace Obvavia.LLII_Core.Util.XInput
             XInputState state = new XInputState();
             try
             {
-                if (XInput.XInputGetState(_UserIndex, ref state) != ERROR_SUCCESS)
+                if (XInput.XInputGetState(0, ref state) != ERROR_SUCCESS)
                     return false;
             }
             catch (DllNotFoundException)
@@ -43,16 +34,8 @@ namespace Obvavia.LLII_Core.Util.XInput
             {
                 return false;
             }
-            Update(state);
-            return true;
-        }
-
-        /// <summary>
-        /// Takes a state of the controller.
-        /// </summary>
-        public void Update(XInputState state)
-        {
             _State = state;
+            return true;
         }
 
         public StickVector LeftThumbStick
