@@ -3,15 +3,12 @@ using System;
 namespace Obvavia.LLII_Core
 {
 	/// <summary>
-	/// Raised when a card stops following; holds the point where it stopped.
+	/// Raised when a card stops following at a point.
 	/// </summary>
 	public class StoppedFollowingEventArgs : EventArgs
 	{
-		public PointView Point { get; private set; }
-
 		public StoppedFollowingEventArgs (PointView point)
 		{
-			Point = point;
 		}
 	}
 }

@@ -10,12 +10,6 @@ namespace Obvavia.LLII_Core.Util
     {
         public ExtraAttribute(string name, string description)
         {
-            Name = name;
-            Description = description;
         }
-
-        public string Name { get; private set; }
-
-        public string Description { get; private set; }
     }
 }

@@ -23,10 +23,6 @@ namespace Obvavia.Update.Files
         private string _Name;
         private readonly object codelock = new object();
 
-        public HexFile()
-        {
-        }
-
         public HexFile(string file)
         {
             Load(file);
