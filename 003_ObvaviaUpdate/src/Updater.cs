@@ -37,7 +37,6 @@ namespace Obvavia.Update
         private readonly FileManager _Manager;
         private readonly List<UpdateCard> _Cards = new List<UpdateCard>();
         private readonly List<UpdateError> _Errors = new List<UpdateError>();
-        private UpdaterStates _State = UpdaterStates.NotStarted;
         private int _Done;
         private double _Progress;
         private string _Status;
@@ -179,11 +178,10 @@ namespace Obvavia.Update
             _Done = 0;
             Progress = 0;
 
-            UpdateFamilies(UpdaterStates.StartAccCan, UpdaterStates.UpdatingAccCan, UpdaterStates.AccCanPowrCycle, UpdateFamily.AccCan);
-            UpdateFamilies(UpdaterStates.StartPPL, UpdaterStates.UpdatingPPLs, UpdaterStates.PPLPowerCycle, UpdateFamily.PPL);
-            UpdateFamilies(UpdaterStates.StartCards, UpdaterStates.UpdatingCards, UpdaterStates.CardPowerCycle, UpdateFamily.H8, UpdateFamily.ST);
+            UpdateFamilies(UpdateFamily.AccCan);
+            UpdateFamilies(UpdateFamily.PPL);
+            UpdateFamilies(UpdateFamily.H8, UpdateFamily.ST);
 
-            _State = UpdaterStates.Finished;
             Progress = 100;
             Status = "Finished";
             if (Complete != null)
@@ -193,16 +191,14 @@ namespace Obvavia.Update
         /// <summary>
         /// Updates the queued cards of the families one after the other.
         /// </summary>
-        private void UpdateFamilies(UpdaterStates start, UpdaterStates updating, UpdaterStates powerCycle, params UpdateFamily[] families)
+        private void UpdateFamilies(params UpdateFamily[] families)
         {
-            _State = start;
             List<UpdateCard> cards;
             lock (_Cards)
                 cards = _Cards.Where(c => families.Contains(c.Type.ToUpdateFamily().Family)).ToList();
 
             foreach (UpdateCard card in cards)
             {
-                _State = updating;
                 Status = String.Format("Updating {0} on {1} ({2} of {3})", card.Type, card.Port, _Done + 1, Count());
                 if (Updating != null)
                     Updating(this, new LogEventArgs(Status));
@@ -215,7 +211,6 @@ namespace Obvavia.Update
                         hardware.ProgressChanged += (s, e) => Progress = (_Done + (double)e.Compleate / e.Total) * 100 / Count();
                         hardware.PowerCycleNeeded += (s, e) =>
                         {
-                            _State = powerCycle;
                             Status = "Power cycle the card on " + e.Port;
                             if (PowerCycleNeeded != null)
                                 PowerCycleNeeded(this, e);
