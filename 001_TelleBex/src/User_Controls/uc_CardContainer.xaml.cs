@@ -90,11 +90,10 @@ namespace TelleBex.User_Controls
         public Card Card { get; private set; }
 
         /// <summary>
-        /// The tab is shown: the card and the view update, the menus act on this card.
+        /// The tab is shown: the view updates, the menus act on this card.
         /// </summary>
         public void Selected()
         {
-            Card.Selected();
             _Functions?.Selected();
             _StopTick(false);
         }
@@ -104,7 +103,6 @@ namespace TelleBex.User_Controls
         /// </summary>
         public void UnSelected()
         {
-            Card.UnSelected();
             _StopTick(true);
         }
     }
