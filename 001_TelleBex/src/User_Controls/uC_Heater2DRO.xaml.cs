@@ -1,9 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
+using TelleBex.UI_Classes;
 
 namespace TelleBex.User_Controls
 {
@@ -23,6 +25,8 @@ namespace TelleBex.User_Controls
         /// </summary>
         private Heater2Card DisplayCard;
 
+        private Heater2Functions _Functions;
+
         /// <summary>
         /// Connecting up this object to a Card to ensure we get the 'right' values etc
         /// </summary>
@@ -39,6 +43,14 @@ namespace TelleBex.User_Controls
                 //Update the display whenever the Card has new values
                 DisplayCard.NewValues += this.NewValues;
             }
+        }
+
+        /// <summary>
+        /// The menu's functions for the card: a click on the target temperature sets it
+        /// </summary>
+        public void Connect2Functions(Heater2Functions func)
+        {
+            _Functions = func;
         }
 
         /// <summary>
@@ -83,6 +95,11 @@ namespace TelleBex.User_Controls
             Core.Log(this.DisplayCard.Enabled ? "Heater2 - Disable Heater" : "Heater2 - Enable Heater");
             this.DisplayCard.Enabled = !this.DisplayCard.Enabled;
             this.btnHeater.Content = Application.Current.Resources[this.DisplayCard.Enabled ? "UC_HD_DisableHeater" : "UC_HD_EnableHeater"].ToString();
+        }
+
+        private void lblTargetVal_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            _Functions?.TargetTemperature();
         }
     }
 }
