@@ -55,7 +55,7 @@ namespace TelleBex.Windows
         {
             step = 1;
 
-            txtInfo.Text = string.Format((Application.Current.Resources["W_ZC_SampleS1"].ToString()), Obvavia.LLII_Core.Util.UnitConvert.Motion10thsToUnits(distance), Core.MotionUnits());
+            txtInfo.Text = string.Format((Application.Current.Resources["W_ZC_SampleS1"].ToString()), distance, Core.MotionUnits());
             btnNext.Content = Application.Current.Resources["W_ZC_OK"].ToString();
 
             stkStep1.Visibility = Visibility.Hidden;
@@ -116,7 +116,7 @@ namespace TelleBex.Windows
                 case 1:
                     end = DisplayCard.RawPosition.Z;
 
-                    DisplayCard.CalibrateZ(start, end, distance);
+                    DisplayCard.CalibrateZ(start, end, Obvavia.LLII_Core.Util.UnitConvert.ToMicrons(distance));
 
                     txtInfo.Text = Application.Current.Resources["W_ZC_Successful"].ToString();
                     step = 4;
@@ -130,7 +130,7 @@ namespace TelleBex.Windows
                     break;
                 case 3:
                     end = DisplayCard.RawPosition.Z;
-                    DisplayCard.CalibrateZ(start, end, distance);
+                    DisplayCard.CalibrateZ(start, end, Obvavia.LLII_Core.Util.UnitConvert.ToMicrons(distance));
                     txtInfo.Text = Application.Current.Resources["W_ZC_Successful"].ToString();
                     step = 4;
                     break;
