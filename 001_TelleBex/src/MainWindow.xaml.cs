@@ -580,6 +580,7 @@ namespace TelleBex
                 if (tbm != null)
             {
                     tabs.Items.Remove(tbm);
+                    ports.Remove(drag.Port);
                 }
 
                 
