@@ -28,11 +28,6 @@ namespace TelleBex.UI_Classes
         /// </summary>
         private const int CONTROLLER_POLL_TIME = 50;
 
-        /// <summary>
-        /// Microns per second at full deflection of the default controller mapping (the top speed of the joystick window).
-        /// </summary>
-        private const double CONTROLLER_SPEED = 1800;
-
         private static WinSettings winSettings;
         private static WinFollow winFollow;
         private static WinForce winForce;
@@ -316,8 +311,8 @@ namespace TelleBex.UI_Classes
         }
 
         /// <summary>
-        /// The mapping saved beside the settings; where there is none, sticks and triggers move the axes and B stops,
-        /// saved there to be edited.
+        /// The mapping saved beside the settings; where there is none, an empty one (nothing mapped) is saved there to
+        /// be filled in.
         /// </summary>
         private static M2ControllerMapping ControllerMapping()
         {
@@ -330,22 +325,7 @@ namespace TelleBex.UI_Classes
                     return (M2ControllerMapping)serializer.Deserialize(file);
                 }
             }
-            M2ControllerMapping mapping = new M2ControllerMapping
-            {
-                LeftThumb_X = M2ControllerMapping.AxisFunctions.X,
-                LeftThumb_Y = M2ControllerMapping.AxisFunctions.Y,
-                RightThumb_Y = M2ControllerMapping.AxisFunctions.Z,
-                LeftTrigger = M2ControllerMapping.AxisFunctions.AC,
-                LeftTriggerScale = -1,
-                RightTrigger = M2ControllerMapping.AxisFunctions.AC,
-                RightTriggerScale = 1,
-                B = M2ControllerMapping.ButtonFunctions.Stop,
-                X_Sensitivity = CONTROLLER_SPEED,
-                Y_Sensitivity = CONTROLLER_SPEED,
-                Z_Sensitivity = CONTROLLER_SPEED,
-                A_Sensitivity = CONTROLLER_SPEED,
-                C_Sensitivity = CONTROLLER_SPEED
-            };
+            M2ControllerMapping mapping = new M2ControllerMapping();
             using (FileStream file = File.Create(path))
             {
                 serializer.Serialize(file, mapping);
