@@ -40,7 +40,9 @@ namespace TelleBex
 
             // 1. The log, and the settings saved when the program last closed
             Core.LogDirectory = Path.Combine(Path.GetDirectoryName(LL2Settings.FilePath), "Logs");
+            Core.ExceptionDirectory = Path.Combine(Path.GetDirectoryName(LL2Settings.FilePath), "Exceptions");
             Directory.CreateDirectory(Core.LogDirectory);
+            Directory.CreateDirectory(Core.ExceptionDirectory);
             Core.DeleteOldLogs(LOG_DAYS);
             Core.StartNewLog();
             Core.Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
@@ -52,6 +54,9 @@ namespace TelleBex
             Core.AutoZeroFollow = settings.AutoZeroFollow;
             Core.HeaterHistory = HEATER_HISTORY;
             Core.Log(settings.ToString());
+
+            // An exception nothing catches ends the program; its log is kept in the exception directory
+            DispatcherUnhandledException += (s, args) => Core.LogIsException(args.Exception);
 
             // 2. The splash shows the search; the search waits on the splash's buttons, so it runs beside the UI
             WinSplash splash = new WinSplash();
