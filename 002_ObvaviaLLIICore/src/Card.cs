@@ -179,20 +179,6 @@ namespace Obvavia.LLII_Core
         }
 
         /// <summary>
-        /// Called when the card's tab is shown.
-        /// </summary>
-        public virtual void Selected()
-        {
-        }
-
-        /// <summary>
-        /// Called when the card's tab is hidden.
-        /// </summary>
-        public virtual void UnSelected()
-        {
-        }
-
-        /// <summary>
         /// Sets the card back to 9600 baud, where the next search looks for it first.
         /// </summary>
         public virtual void Baud9k6()

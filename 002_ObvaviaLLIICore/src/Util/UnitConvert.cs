@@ -51,14 +51,6 @@ namespace Obvavia.LLII_Core.Util
         }
 
         /// <summary>
-        /// Tenths of a micron in the user's units.
-        /// </summary>
-        public static double Motion10thsToUnits(double tenths)
-        {
-            return MicronsToUnits(tenths / 10);
-        }
-
-        /// <summary>
         /// Microns in the user's units as text, to the hundredth of a micron.
         /// </summary>
         public static string PrintMicronsToUnits(double microns)
