@@ -1541,11 +1541,8 @@ namespace Obvavia.LLII_Core
         }
 
         private void UpdateTopSpeed()
-
         {
-
             Update(ref _Top, "TOP");
-
         }
 
         private void UpdateFirst()
@@ -1634,11 +1631,8 @@ namespace Obvavia.LLII_Core
         }
 
         private void UpdateStepSize()
-
         {
-
             Update(ref _StepSize, "STEP ?");
-
         }
 
         private void UpdateStepSizeX()
@@ -1667,11 +1661,8 @@ namespace Obvavia.LLII_Core
         }
 
         private void UpdateApproachAngle()
-
         {
-
             Update(ref _Angle, "ANGLE");
-
         }
 
         private void UpdateAngleAdjust()
@@ -1690,11 +1681,8 @@ namespace Obvavia.LLII_Core
         }
 
         private void UpdateObjLift1()
-
         {
-
             Update(ref _ObjLift1, "OBJL 1");
-
         }
 
         private void UpdateObjLift2()
