@@ -88,7 +88,6 @@ namespace Obvavia.LLII_Core
         /// </summary>
         private double[] _Follow = { 1, 0, 0, 1 };
         private Position _FollowZero, _FollowMasterZero;
-        private Position _FollowOffset, _FollowPoint1, _FollowPoint2, _FollowPoint3;
         private bool _LinLabFollow, _IsMasterFollow, _FollowIgnoreZ, _FollowZOnly;
         private PointView _StopFollowing;
         private PointsView _StoredPoints;
@@ -1066,35 +1065,31 @@ namespace Obvavia.LLII_Core
         }
 
         /// <summary>
-        /// Keeps the position this card is at as the offset of the follow calibration.
+        /// The first motion card has no follow calibration points: its follow matrix is the one FOLLOW reads (<see cref="FollowCalculate"/>).
         /// </summary>
         public void SetFollowOffset()
         {
-            _FollowOffset = Position;
         }
 
         /// <summary>
-        /// Keeps the first point of the follow calibration.
+        /// The first motion card has no follow calibration points (see <see cref="SetFollowOffset"/>).
         /// </summary>
         public void SetFollowPoint1(Position pos)
         {
-            _FollowPoint1 = pos;
         }
 
         /// <summary>
-        /// Keeps the second point of the follow calibration.
+        /// The first motion card has no follow calibration points (see <see cref="SetFollowOffset"/>).
         /// </summary>
         public void SetFollowPoint2(Position pos)
         {
-            _FollowPoint2 = pos;
         }
 
         /// <summary>
-        /// Keeps the third point of the follow calibration.
+        /// The first motion card has no follow calibration points (see <see cref="SetFollowOffset"/>).
         /// </summary>
         public void SetFollowPoint3(Position pos)
         {
-            _FollowPoint3 = pos;
         }
 
         /// <summary>
