@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Timers;
+using Obvavia.LLII_Core.Util;
 
 namespace Obvavia.LLII_Core
 {
@@ -132,7 +133,7 @@ namespace Obvavia.LLII_Core
         }
 
         /// <summary>
-        /// The pipe fitted to the pump, 1 to 5.
+        /// The pipe fitted to the pump, 1 to 8.
         /// </summary>
         public byte Pipe
         {
@@ -409,7 +410,9 @@ namespace Obvavia.LLII_Core
 
         private void UpdateType()
         {
-            Update(ref m_Type, "TYPE");
+            double type = m_Type / 100.0;
+            Update(ref type, "TYPE");
+            m_Type = UnitConvert.Card2SystemType(type);
         }
 
         private void UpdateVersion()

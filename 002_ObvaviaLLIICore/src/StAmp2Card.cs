@@ -319,10 +319,9 @@ namespace Obvavia.LLII_Core
 
         private void UpdateType()
         {
-            // Finder makes a whole TYPE such as 41 into 41.01.
-            double type = m_Type;
+            double type = m_Type / 100.0;
             Update(ref type, "TYPE");
-            m_Type = (ushort)type;
+            m_Type = UnitConvert.Card2SystemType(type);
         }
 
         private void UpdateVersion()
