@@ -420,12 +420,12 @@ namespace Obvavia.LLII_Core
         /// </summary>
         public override void Dispose()
         {
-            base.Dispose();
             lock (timerLock)
             {
                 _Timer.Stop();
                 _Timer.Dispose();
             }
+            base.Dispose();
         }
 
         private void Timer_Tick(object sender, ElapsedEventArgs e)
