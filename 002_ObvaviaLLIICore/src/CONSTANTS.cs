@@ -235,6 +235,10 @@ namespace Obvavia.LLII_Core {
         C_HEATER_DUAL = H2_SLICEMATE,
         C_HEATER_OPEN_V = H2_OBVAVIA_LOW,
         C_HEATER_CLAMP_V = H2_OBVAVIA_HIGH,
+        Heater500 = IBSC,
+        Heater1000 = HEATERPELT,
+        Heater1500 = HEATERRES,
+        Heater2000 = HEATERSLICEMATE,
 
         // Types the program names that have no number above.
         ASI_XFocus = 5000,
@@ -244,10 +248,6 @@ namespace Obvavia.LLII_Core {
         LinLab_MCM3000,
         LinScan_MCM3000,
         Mini_Z_Motor,
-        Heater500,
-        Heater1000,
-        Heater1500,
-        Heater2000,
         MotionClassic,
         Motion2,
         MC4000,
