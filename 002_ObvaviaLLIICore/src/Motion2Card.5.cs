@@ -749,9 +749,9 @@ namespace Obvavia.LLII_Core
         /// </summary>
         public Position HomeOutPosition { get => _HomeOut; set => SetHomeOutPosSet(value.X, value.Y, value.Z); }
         /// <summary>
-        /// The offset from the home in position where a dynamic home in stops.
+        /// The offset from the home in position where a dynamic home in stops, in microns (the card keeps it raw).
         /// </summary>
-        public Position Offset { get => _Offset; set => SetOffset(value.X, value.Y, value.Z); }
+        public Position Offset { get => RawToMicrons(_Offset); set => SetOffset(MicronsToRaw(value.X), MicronsToRaw(value.Y), MicronsToRaw(value.Z)); }
         /// <summary>
         /// True if home in goes to a fixed position, false if it goes back to where home out was pressed.
         /// </summary>

@@ -59,6 +59,30 @@ namespace TelleBex.Tests.Cards
         }
 
         [Fact]
+        public void DynamicHomeIn_GoesBackToWhereHomeOutWasPressedLessTheOffset()
+        {
+            Position start = _Card.Position;
+            try
+            {
+                _Card.FixedHomeIn = false;
+                _Card.Offset = new Position { Z = 5 };//Microns
+                _Card.SetHomeOutPosition();
+                _Card.MoveRelative(20, 0, 0);
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z));
+                _Card.HomeOut();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+                _Card.HomeIn();
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z - 5));
+            }
+            finally
+            {
+                _Card.Offset = new Position();
+                _Card.MoveAbsolute(start.X, start.Y, start.Z);
+                ArrivesAt(start.X, start.Y, start.Z);
+            }
+        }
+
+        [Fact]
         public void TopSpeed_IsKeptByTheCard()
         {
             double before = _Card.TopSpeed;
