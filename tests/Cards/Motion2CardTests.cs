@@ -83,6 +83,14 @@ namespace TelleBex.Tests.Cards
         }
 
         [Fact]
+        public void Creep_BelowAStepATick_StillMovesTheWholeDistance()
+        {
+            Position start = _Card.Position;
+            _Card.Creep(2, 1, 0.5);//Z by 1 micron at 0.5 microns a second
+            Assert.True(ArrivesAt(start.X, start.Y, start.Z + 1));
+        }
+
+        [Fact]
         public void TopSpeed_IsKeptByTheCard()
         {
             double before = _Card.TopSpeed;

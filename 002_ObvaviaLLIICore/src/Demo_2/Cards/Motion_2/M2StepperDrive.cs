@@ -1022,7 +1022,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     }
                     finish = false;
                 }
-                else finish = true;//Every axis has come to rest
+                else finish = XVelocity() == 0 && YVelocity() == 0 && ZVelocity() == 0 && AVelocity() == 0;//Every axis has come to rest
 
                 if (_X.PositiveLimit)
                 {
