@@ -158,7 +158,8 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
         /// <summary>
         /// A stored setting: "CMD [selectors] value" stores the value, "CMD [selectors] [?]" answers it. The selectors are
-        /// the first <paramref name="selectors"/> arguments, or an axis letter X, Y, Z or A first.
+        /// the first <paramref name="selectors"/> arguments, or an axis letter X, Y, Z or A first; a setting stored axis by axis
+        /// ("USTEP X 32") and asked for all axes ("USTEP") answers the four axes.
         /// </summary>
         private string Setting(Command cmd, int selectors)
         {
@@ -172,6 +173,8 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                 _Settings[key] = value;
                 return ACK;
             }
+            if (selectors == 0 && "XYZA".Any(a => _Settings.ContainsKey(key + " " + a)))//Set axis by axis, asked for all: each axis
+                return string.Join(" ", "XYZA".Select(a => Setting(new Command(key + " " + a), 1)));
             string answer;
             if (_Settings.TryGetValue(key, out answer) || _Settings.TryGetValue(cmd.Name.ToUpper(), out answer))
                 return answer;
@@ -327,12 +330,12 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         }
 
         /// <summary>
-        /// "PNTGET i": index x y z hash.
+        /// "PNTGET i": id x y z hash.
         /// </summary>
         private string PointAnswer(int index)
         {
             int[] p = _Points[index];
-            return string.Join(" ", index, p[1], p[2], p[3], PointHash(p).ToString(US));
+            return string.Join(" ", p[0], p[1], p[2], p[3], PointHash(p).ToString(US));
         }
 
         /// <summary>
