@@ -29,7 +29,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         {
             { "VER", "1.50" }, { "DESC", "Demo Motion 2" }, { "ID", "1" }, { "SERIAL", "0" }, { "UID", "0" }, { "HWREV", "1" },
             { "PPLUID", "" }, { "CURRENT", "200 100" }, { "USTEP", "16" }, { "RTIME", "1000" }, { "ABCD", "1 0 0 1" },
-            { "ANGLE R", "0 0 0" }, { "JOYCENTER", "0 0 0" }, { "JOYSCALE", "1 1" }, { "ENC", "0 0 0" }, { "TEMP", "35 45" }
+            { "JOYCENTER", "0 0 0" }, { "JOYSCALE", "1 1" }, { "ENC", "0 0 0" }, { "TEMP", "35 45" }
         };
 
         /// <summary>
@@ -72,8 +72,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                 Entry("IN", c => Act(_Drive.HomeIn)),
                 Entry("OUT", c => Act(_Drive.HomeOut)),
                 Entry("INSET", HomeIn),
-                Entry("SET", HomeOut),
-                Entry("OUTSET", HomeOut),
+                Entry("SET", c => Point(c, () => Motor(_Drive.HomeOutPosition, _Drive.ApplyOffset), p => _Drive.HomeOutPosition = Motor(p, _Drive.RemoveOffset))),
                 Entry("OFFSET", c => Point(c, () => _Drive.Offset, p => _Drive.Offset = p)),
 
                 //Stored points
@@ -128,12 +127,12 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
             //Stored settings: by the command (and an axis letter), and by the command and an index
             foreach (string command in ("VER DESC ID SERIAL UID HWREV PPLTYPE PPLUID PPLSERIAL PPLVER PPLRESET TEMP INTOL OUTTOL " +
-                "LIMPOL SSX SSY SSZ SSA VJENABLE REVMU REVU REVM CURRENT RTIME USTEP SCALE AXISTYPE ENC ENCS ENCZ JOYDEAD JOYSCALE " +
+                "LIMPOL SSX SSY SSZ SSA VJENABLE REVMU REVU REVM CURRENT RTIME USTEP SCALE AXISTYPE ENC ENCZ JOYDEAD JOYSCALE " +
                 "OBJSS OBJSD OBJF OBJCAL OBJ1DESC OBJ2DESC ABCD SAURON1DESC SAURON2DESC SAURON3DESC SAURONSPEED SAURONPOS " +
                 "SAURONSTATE SAURONCAL").Split())
                 _ParseTable.Add(Entry(command, c => Setting(c, 0)));
-            foreach (string command in ("JOYCENTER JOYRANGE FCAL FQ TTLON TTL TTLINE TTLINF TTLOUTE TTLOUTF TTLOUTT TTLOUTA " +
-                "TTLOUTDIS SREMAP LREMAP PTIME VREMAP VSLOW VFAST").Split())
+            foreach (string command in ("JOYCENTER JOYRANGE FCAL TTLON TTL TTLINE TTLINF TTLOUTE TTLOUTF TTLOUTT SREMAP LREMAP PTIME " +
+                "VREMAP VSLOW VFAST").Split())
                 _ParseTable.Add(Entry(command, c => Setting(c, 1)));
         }
 
@@ -274,16 +273,6 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         }
 
         /// <summary>
-        /// "SET" / "OUTSET": the home out position is where the card is; "SET ?": the home out position; "SET x y z": sets it.
-        /// </summary>
-        private string HomeOut(Command cmd)
-        {
-            if (cmd.ArgCount() == 0)
-                return Act(() => _Drive.HomeOutPosition = _Drive.GetCurrentPositionRaw());
-            return Point(cmd, () => Motor(_Drive.HomeOutPosition, _Drive.ApplyOffset), p => _Drive.HomeOutPosition = Motor(p, _Drive.RemoveOffset));
-        }
-
-        /// <summary>
         /// A home position between the motors' steps, where the drive keeps it, and the position the card reads (P).
         /// </summary>
         private static Position Motor(Position p, Func<Axis, int, int> offset)
@@ -293,7 +282,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
         /// <summary>
         /// "ANGLE [?]": the approach angle; "ANGLE n": sets it (auto angle off); "ANGLE A [0|1]": auto angle on / on or off;
-        /// "ANGLE A ?": auto angle; the sensor calibration and adjustment ("ANGLE C|S|R …") are stored.
+        /// "ANGLE A ?": auto angle; the sensor calibration and adjustment ("ANGLE C|S …") are stored.
         /// </summary>
         private string Angle(Command cmd)
         {
