@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Obvavia.LLII_Core;
+using Obvavia.LLII_Core.Util;
 using Xunit;
 
 namespace TelleBex.Tests.Cards
@@ -88,6 +89,48 @@ namespace TelleBex.Tests.Cards
             Position start = _Card.Position;
             _Card.Creep(2, 1, 0.5);//Z by 1 micron at 0.5 microns a second
             Assert.True(ArrivesAt(start.X, start.Y, start.Z + 1));
+        }
+
+        [Fact]
+        public void StepInAndOut_MoveZByTheStepSize()
+        {
+            Position start = _Card.Position;
+            double before = _Card.StepSize;
+            try
+            {
+                _Card.StepSize = 5;
+                _Card.StepIn();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z + 5));
+                _Card.StepOut();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+            }
+            finally
+            {
+                _Card.StepSize = before;
+            }
+        }
+
+        [Fact]
+        public void Follow_MovesWithTheMasterFromWhereFollowingWasZeroed()
+        {
+            MotionCard master = Core.Cards.OfType<MotionCard>().First();
+            Position start = _Card.Position, masterStart = master.Position;
+            FollowController.FollowMaster = master;
+            try
+            {
+                _Card.LLFollowEnable = true;
+                _Card.ZeroFollow();
+                master.MoveRelative(10, -5, 0);
+                Assert.True(ArrivesAt(start.X + 10, start.Y - 5, start.Z));
+            }
+            finally
+            {
+                _Card.LLFollowEnable = false;
+                FollowController.FollowMaster = null;
+                master.MoveAbsolute(masterStart.X, masterStart.Y, masterStart.Z);
+                _Card.MoveAbsolute(start.X, start.Y, start.Z);
+                ArrivesAt(start.X, start.Y, start.Z);
+            }
         }
 
         [Fact]
