@@ -1164,6 +1164,7 @@ namespace Obvavia.LLII_Core
             UpdateRMY();
 
             UpdateRMZ();
+            UpdateRMA();
 
             UpdateRS();
 

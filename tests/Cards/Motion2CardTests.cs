@@ -134,18 +134,21 @@ namespace TelleBex.Tests.Cards
         }
 
         [Fact]
-        public void TopSpeed_IsKeptByTheCard()
+        public void Settings_AreKeptByTheCard()
         {
             double before = _Card.TopSpeed;
             try
             {
                 _Card.TopSpeed = 31.5;
+                _Card.GetConnection().SendLine("REVM A 1");//Kept by the card alone: read at the start, the settings page writes it back
                 _Card.Talk2Card();
                 Assert.Equal(31.5, _Card.TopSpeed);
+                Assert.True(_Card.RMA);
             }
             finally
             {
                 _Card.TopSpeed = before;
+                _Card.RMA = false;
             }
         }
     }
