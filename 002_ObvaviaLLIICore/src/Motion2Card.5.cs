@@ -1673,6 +1673,9 @@ namespace Obvavia.LLII_Core
                 case "XPresent":
                     NotifyPropertyChanged("OPresent");
                     break;
+                case "PPLZLocked":
+                    NotifyPropertyChanged("PPLCLocked");
+                    break;
                 case "Objective":
                 case "IsMoving":
                     NotifyPropertyChanged(e.PropertyName);
