@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Obvavia.LLII_Core;
+using Obvavia.LLII_Core.Util;
 using Xunit;
 
 namespace TelleBex.Tests.Cards
@@ -59,18 +60,95 @@ namespace TelleBex.Tests.Cards
         }
 
         [Fact]
-        public void TopSpeed_IsKeptByTheCard()
+        public void DynamicHomeIn_GoesBackToWhereHomeOutWasPressedLessTheOffset()
+        {
+            Position start = _Card.Position;
+            try
+            {
+                _Card.FixedHomeIn = false;
+                _Card.Offset = new Position { Z = 5 };//Microns
+                _Card.SetHomeOutPosition();
+                _Card.MoveRelative(20, 0, 0);
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z));
+                _Card.HomeOut();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+                _Card.HomeIn();
+                Assert.True(ArrivesAt(start.X + 20, start.Y, start.Z - 5));
+            }
+            finally
+            {
+                _Card.Offset = new Position();
+                _Card.MoveAbsolute(start.X, start.Y, start.Z);
+                ArrivesAt(start.X, start.Y, start.Z);
+            }
+        }
+
+        [Fact]
+        public void Creep_BelowAStepATick_StillMovesTheWholeDistance()
+        {
+            Position start = _Card.Position;
+            _Card.Creep(2, 1, 0.5);//Z by 1 micron at 0.5 microns a second
+            Assert.True(ArrivesAt(start.X, start.Y, start.Z + 1));
+        }
+
+        [Fact]
+        public void StepInAndOut_MoveZByTheStepSize()
+        {
+            Position start = _Card.Position;
+            double before = _Card.StepSize;
+            try
+            {
+                _Card.StepSize = 5;
+                _Card.StepIn();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z + 5));
+                _Card.StepOut();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+            }
+            finally
+            {
+                _Card.StepSize = before;
+            }
+        }
+
+        [Fact]
+        public void Follow_MovesWithTheMasterFromWhereFollowingWasZeroed()
+        {
+            MotionCard master = Core.Cards.OfType<MotionCard>().First();
+            Position start = _Card.Position, masterStart = master.Position;
+            FollowController.FollowMaster = master;
+            try
+            {
+                _Card.LLFollowEnable = true;
+                _Card.ZeroFollow();
+                master.MoveRelative(10, -5, 0);
+                Assert.True(ArrivesAt(start.X + 10, start.Y - 5, start.Z));
+            }
+            finally
+            {
+                _Card.LLFollowEnable = false;
+                FollowController.FollowMaster = null;
+                master.MoveAbsolute(masterStart.X, masterStart.Y, masterStart.Z);
+                _Card.MoveAbsolute(start.X, start.Y, start.Z);
+                ArrivesAt(start.X, start.Y, start.Z);
+            }
+        }
+
+        [Fact]
+        public void Settings_AreKeptByTheCard()
         {
             double before = _Card.TopSpeed;
             try
             {
                 _Card.TopSpeed = 31.5;
+                _Card.GetConnection().SendLine("REVM A 1");//Kept by the card alone: read at the start, the settings page writes it back
                 _Card.Talk2Card();
                 Assert.Equal(31.5, _Card.TopSpeed);
+                Assert.True(_Card.RMA);
             }
             finally
             {
                 _Card.TopSpeed = before;
+                _Card.RMA = false;
             }
         }
     }
