@@ -55,7 +55,10 @@ namespace TelleBex.User_Controls
 
         private void Core_MUnits_Changed(object sender, System.EventArgs e)
         {
-            SetUnits();
+            this.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                SetUnits();
+            }));
         }
 
         private void SetUnits()

@@ -960,9 +960,12 @@ namespace TelleBex.User_Controls.Settings {
             if (DisplayCard != null) {
                 ushort type = DisplayCard.Type;
                 ushort subtype = DisplayCard.SubType;
+                bool condenser = false, turret = false;
                 this.Dispatcher.Invoke(() => {
                     type = (ushort)GetTypeFromCombo();
                     subtype = (ushort)GetStageTypeFromCombo();
+                    condenser = this.btnSeparateCondenser.Visibility == Visibility.Visible;
+                    turret = this.btnSeparateSauronTurret.Visibility == Visibility.Visible;
                 });
 
                 DisplayCard.PauseTick(true);
@@ -974,11 +977,11 @@ namespace TelleBex.User_Controls.Settings {
 				ApplyObjectiveCalibration();
 
                 this.DisplayCard.FindCondensor();
-                if (this.DisplayCard.Condenser is Motion2Card && this.btnSeparateCondenser.Visibility == Visibility.Visible) {
+                if (this.DisplayCard.Condenser is Motion2Card && condenser) {
                     InternalApply((Motion2Card)this.DisplayCard.Condenser);
                 }
                 this.DisplayCard.FindSauronTurret();
-                if (this.DisplayCard.SauronTurret is Motion2Card && this.btnSeparateSauronTurret.Visibility == Visibility.Visible) {
+                if (this.DisplayCard.SauronTurret is Motion2Card && turret) {
                     InternalApply((Motion2Card)this.DisplayCard.SauronTurret);
                 }
 

@@ -411,6 +411,7 @@ namespace TelleBex.User_Controls.Settings
                 ushort jsspeed = DisplayCard.JSSpeed;
                 ushort jacc = DisplayCard.JAcc;
                 string ttla = DisplayCard.TTLA;
+                bool separate = false;
 
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -440,6 +441,7 @@ namespace TelleBex.User_Controls.Settings
                         ttla = "SAVE";
                     else
                         ttla = txtOther.Text;
+                    separate = btnSeparateCondenser.Visibility == Visibility.Visible;
                 }));
 
                 DisplayCard.Type = type;
@@ -466,7 +468,7 @@ namespace TelleBex.User_Controls.Settings
 
                 DisplayCard.FindCondensor();
                 MotionCard condensor = DisplayCard.Condenser as MotionCard;
-                if (condensor != null && (btnSeparateCondenser.Visibility == Visibility.Visible))
+                if (condensor != null && separate)
                 {
                     condensor.Type = (ushort)SubType_t.Condensor;
                     condensor.TopSpeed = top;

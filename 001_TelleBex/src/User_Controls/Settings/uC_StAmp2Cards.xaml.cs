@@ -49,21 +49,24 @@ namespace TelleBex.User_Controls.Settings
         public void Apply()
         {
             System.Threading.Barrier wait = null; 
-
-            foreach (TabItem obj in tabs.Items)
+            Dispatcher.Invoke(() =>
             {
-                if (obj.Content is uC_StAmp2Card)
+                wait = new System.Threading.Barrier(tabs.Items.Count + 1);
+                foreach (TabItem obj in tabs.Items)
                 {
-                    uC_StAmp2Card temp = (uC_StAmp2Card)obj.Content;
-                    System.Threading.Tasks.Task.Factory.StartNew(() =>
+                    if (obj.Content is uC_StAmp2Card)
                     {
-                        string header = temp.Apply();
-                        Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
-                        if (wait != null)
-                            wait.RemoveParticipant();
-                    });
+                        uC_StAmp2Card temp = (uC_StAmp2Card)obj.Content;
+                        System.Threading.Tasks.Task.Factory.StartNew(() =>
+                        {
+                            string header = temp.Apply();
+                            Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
+                            if (wait != null)
+                                wait.RemoveParticipant();
+                        });
+                    }
                 }
-            }
+            });
             if(wait != null)
                 wait.SignalAndWait();
         }
