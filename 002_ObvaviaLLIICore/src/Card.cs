@@ -229,14 +229,27 @@ namespace Obvavia.LLII_Core
 
         /// <summary>
         /// Sends the query <paramref name="cmd"/>, parses the answer as a <typeparamref name="T"/> and stores it in <paramref name="field"/>.
-        /// A changed value is notified under the caller's name less "Update" (UpdateTopSpeed notifies TopSpeed).
+        /// A changed value is notified under the caller's name less "Update" (UpdateTopSpeed notifies TopSpeed), or under the name given.
         /// A timeout or an answer that does not parse leaves the field as it was and is counted.
         /// </summary>
         protected void Update<T>(ref T field, string cmd, [CallerMemberName] string caller = "")
         {
+            Update(ref field, cmd, m_Connection.SendLineGetLine, caller);
+        }
+
+        /// <summary>
+        /// As <see cref="Update{T}(ref T, string, string)"/>, for a poll: the query is sent as a volatile line.
+        /// </summary>
+        protected void UpdateVolitile<T>(ref T field, string cmd, [CallerMemberName] string caller = "")
+        {
+            Update(ref field, cmd, m_Connection.SendLineGetLineVolitile, caller);
+        }
+
+        private void Update<T>(ref T field, string cmd, Func<string, string> send, string caller)
+        {
             try
             {
-                T value = TypeConvert.FromStringTo<T>(m_Connection.SendLineGetLine(cmd));
+                T value = TypeConvert.FromStringTo<T>(send(cmd));
                 if (!EqualityComparer<T>.Default.Equals(field, value))
                 {
                     field = value;

@@ -517,77 +517,77 @@ namespace Obvavia.LLII_Core
 
         private void UpdateBathTemp()
         {
-            Update(ref _BathTemp, "BATHTEMP");
+            UpdateVolitile(ref _BathTemp, "BATHTEMP");
         }
 
         private void UpdateBathConnected()
         {
-            Update(ref _BathConnected, "BATHCON");
+            UpdateVolitile(ref _BathConnected, "BATHCON");
         }
 
         private void UpdateHeaterTemp()
         {
-            Update(ref _HeaterTemp, "HEATERTEMP");
+            UpdateVolitile(ref _HeaterTemp, "HEATERTEMP");
         }
 
         private void UpdateHeaterConnected()
         {
-            Update(ref _HeaterConnected, "HEATERCON");
+            UpdateVolitile(ref _HeaterConnected, "HEATERCON");
         }
 
         private void UpdateACurrent()
         {
-            Update(ref _ACurrent, "ACURRENT");
+            UpdateVolitile(ref _ACurrent, "ACURRENT");
         }
 
         private void UpdateTCurrent()
         {
-            Update(ref _TCurrent, "TCURRENT");
+            UpdateVolitile(ref _TCurrent, "TCURRENT");
         }
 
         private void UpdateValve()
         {
-            Update(ref _Valve, "VALVE");
+            UpdateVolitile(ref _Valve, "VALVE");
         }
 
         private void UpdateTargetTemperature()
         {
-            Update(ref _TargetTemperature, "TARGET");
+            UpdateVolitile(ref _TargetTemperature, "TARGET");
         }
 
         private void UpdateEnabled()
         {
-            Update(ref _Enabled, "ENABLE");
+            UpdateVolitile(ref _Enabled, "ENABLE");
         }
 
         private void UpdateRDebug()
         {
-            Update(ref _RDebug, "RDEBUG");
+            UpdateVolitile(ref _RDebug, "RDEBUG");
         }
 
         private void UpdatePDebug()
         {
-            Update(ref _PDebug, "PDEBUG");
+            UpdateVolitile(ref _PDebug, "PDEBUG");
         }
 
         private void UpdateIDebug()
         {
-            Update(ref _IDebug, "IDEBUG");
+            UpdateVolitile(ref _IDebug, "IDEBUG");
         }
 
         private void UpdateDDebug()
         {
-            Update(ref _DDebug, "DDEBUG");
+            UpdateVolitile(ref _DDebug, "DDEBUG");
         }
 
         private void UpdateStable()
         {
-            Update(ref _Stable, "STABLE");
+            UpdateVolitile(ref _Stable, "STABLE");
         }
 
         private void UpdateDry()
         {
-            Update(ref _Dry, "DRY");
+            UpdateVolitile(ref _Dry, "DRY");
         }
 
         private void UpdateGains()

@@ -50,7 +50,7 @@ namespace Obvavia.LLII_Core
 
         private void UpdatePPLEnableX()
         {
-            Update(ref _PPL_Enable_X, "VJENABLE X");
+            Update(ref _PPL_Enable_X, "VJENABLE X", "PPLXLocked");
         }
 
         private void SetPPLEnableX(bool ex)
@@ -77,7 +77,7 @@ namespace Obvavia.LLII_Core
 
         private void UpdatePPLEnableY()
         {
-            Update(ref _PPL_Enable_Y, "VJENABLE Y");
+            Update(ref _PPL_Enable_Y, "VJENABLE Y", "PPLYLocked");
         }
 
         private void SetPPLEnableY(bool ey)
@@ -104,7 +104,7 @@ namespace Obvavia.LLII_Core
 
         private void UpdatePPLEnableZ()
         {
-            Update(ref _PPL_Enable_Z, "VJENABLE Z");
+            Update(ref _PPL_Enable_Z, "VJENABLE Z", "PPLZLocked");
         }
 
         private void SetPPLEnableZ(bool ez)
@@ -309,7 +309,7 @@ namespace Obvavia.LLII_Core
 
         private void UpdateAngle()
         {
-            Update(ref _Angle, "ANGLE");
+            Update(ref _Angle, "ANGLE", "ApproachAngle");
         }
 
         private void SetAngle(double angle)

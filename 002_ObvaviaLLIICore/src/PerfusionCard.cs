@@ -432,7 +432,7 @@ namespace Obvavia.LLII_Core
 
         private void UpdatePumpSpeed()
         {
-            Update(ref _PumpSpeed, "PUMP");
+            UpdateVolitile(ref _PumpSpeed, "PUMP");
         }
 
         private void SetPumpSpeed(ushort speed)
@@ -514,7 +514,7 @@ namespace Obvavia.LLII_Core
         {
             try
             {
-                string[] str = m_Connection.SendLineGetLine("?").Split('\t');
+                string[] str = m_Connection.SendLineGetLineVolitile("?").Split('\t');
                 if (str.Count() >= 3)
                 {
                     ushort valves = Convert.ToUInt16(str[2], new CultureInfo("en-US"));

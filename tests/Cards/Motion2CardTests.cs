@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util;
@@ -130,6 +132,26 @@ namespace TelleBex.Tests.Cards
                 master.MoveAbsolute(masterStart.X, masterStart.Y, masterStart.Z);
                 _Card.MoveAbsolute(start.X, start.Y, start.Z);
                 ArrivesAt(start.X, start.Y, start.Z);
+            }
+        }
+
+        [Fact]
+        public void ReadBack_OfAChangedAngle_IsNotifiedUnderTheBoundName()
+        {
+            double before = _Card.ApproachAngle;
+            List<string> changed = new List<string>();
+            PropertyChangedEventHandler handler = (s, e) => { lock (changed) changed.Add(e.PropertyName); };
+            _Card.PropertyChanged += handler;
+            try
+            {
+                _Card.GetConnection().SendLine("ANGLE 33");//Changed on the card: the protractors bind ApproachAngle
+                _Card.Talk2Card();
+                lock (changed) Assert.Contains("ApproachAngle", changed);
+            }
+            finally
+            {
+                _Card.PropertyChanged -= handler;
+                _Card.ApproachAngle = before;
             }
         }
 
