@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Find;
+using Obvavia.Update;
 using Obvavia.Update.Enums;
+using Obvavia.Update.Files;
 using Xunit;
 
 namespace TelleBex.Tests.LLIICore
@@ -91,6 +95,27 @@ namespace TelleBex.Tests.LLIICore
                 { "W8KE", "E,1" }, { "OBVAVIA", "Y519" }, { "TYPE", "41" }, { "TYPE 41.01", "A" }, { "PPLVER", "E,1" }, { "VER", "0.0" }
             });
             Assert.Equal(DeviceType.StAmp2, Finder.Search(port).Type);
+        }
+
+        [Fact]
+        public void PPLBoardOlderThanThePPLFirmwareIsOfferedAnUpdate()
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileManager.FOLDER);
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "PPL_1_05.hex"), ":00000001FF");
+            try
+            {
+                var port = new ScriptedPort(new Dictionary<string, string>
+                {
+                    { "W8KE", "E,1" }, { "OBVAVIA", "E,3" }, { "TYPE", "3.05" }, { "PPLVER", "1.00" }, { "VER", "1.20" }
+                });
+                FindResult r = Finder.Search(port, null, null, true, new Updater());
+                Assert.True(r.PPLUpdate);//Compared with the PPL firmware, not the StAmp firmware
+            }
+            finally
+            {
+                File.Delete(Path.Combine(dir, "PPL_1_05.hex"));
+            }
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace Obvavia.LLII_Core.Find {
 									_Updater.AddCard(Port.Port(), Port.Baud(), r.Type, r.CardVersion);
 								}
 								if (r.PPLUpdate == true && r.PPLVersion >= 10) {
-									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.StAmp, r.PPLVersion);
+									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.PPL, r.PPLVersion);
 								}
 								if (r.AccCANUpdate == true) {
 									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.AccCAN, r.AccCanVersion);
@@ -149,7 +149,7 @@ namespace Obvavia.LLII_Core.Find {
 										_Updater.AddCard(Port.Port(), Port.Baud(), r.Type, r.CardVersion);
 									}
 									if (r.PPLUpdate == true) {
-										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.StAmp, r.PPLVersion);
+										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.PPL, r.PPLVersion);
 									}
 									if (r.AccCANUpdate == true) {
 										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.AccCAN, r.AccCanVersion);
@@ -189,7 +189,7 @@ namespace Obvavia.LLII_Core.Find {
 									_Updater.AddCard(Port.Port(), Port.Baud(), r.Type, r.CardVersion);
 								}
 								if (r.PPLUpdate == true) {
-									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.StAmp, r.PPLVersion);
+									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.PPL, r.PPLVersion);
 								}
 								if (r.AccCANUpdate == true) {
 									_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.AccCAN, r.AccCanVersion);
@@ -216,7 +216,7 @@ namespace Obvavia.LLII_Core.Find {
 										_Updater.AddCard(Port.Port(), Port.Baud(), r.Type, r.CardVersion);
 									}
 									if (r.PPLUpdate == true) {
-										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.StAmp, r.PPLVersion);
+										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.PPL, r.PPLVersion);
 									}
 									if (r.AccCANUpdate == true) {
 										_Updater.AddCard(Port.Port(), Port.Baud(), DeviceType.AccCAN, r.AccCanVersion);
@@ -376,7 +376,7 @@ namespace Obvavia.LLII_Core.Find {
 										result.Type = Finder.GetType(Type);
 										if (updater != null) {
 											result.CardUpdate = updater.NeedsUpdating(result.Type, (float)CardVersion);
-											result.PPLUpdate = (pplVersion != 0 && updater.NeedsUpdating(DeviceType.StAmp, (float)pplVersion));
+											result.PPLUpdate = (pplVersion != 0 && updater.NeedsUpdating(DeviceType.PPL, (float)pplVersion));
 											result.AccCANUpdate = hasAccCANVersion && updater.NeedsUpdating(DeviceType.AccCAN, floatPTP);
 										} else {
 											result.CardUpdate = false;

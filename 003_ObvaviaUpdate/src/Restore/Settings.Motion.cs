@@ -1424,6 +1424,7 @@ namespace Obvavia.Update.Restore
             SetOBJL1();
             SetOBJL2();
             SetPosition();
+            SetTop();
             SetOffset();
             SetFollow();
             SetStep();
