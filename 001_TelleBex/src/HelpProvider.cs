@@ -1,11 +1,11 @@
+using System.Diagnostics;
 using System.IO;
-using System.Windows.Forms;
 using Obvavia.LLII_Core;
 
 namespace TelleBex
 {
     /// <summary>
-    /// Topics of the help file that the program opens by name (F1, the Help menu, the settings window).
+    /// Topics of the help pages that the program opens by name (F1, the Help menu, the settings window).
     /// </summary>
     public enum HelpTopics
     {
@@ -16,21 +16,21 @@ namespace TelleBex
     }
 
     /// <summary>
-    /// Opens a topic of the program's help file, TelleBex.chm beside the program.
+    /// Opens a topic of the program's help, Help\&lt;topic&gt;.htm beside the program, in the system's browser.
     /// </summary>
     public static class HelpProvider
     {
-        private const string HELP_FILE = "TelleBex.chm";
+        private const string HELP_FOLDER = "Help";
 
         public static void ShowHelpTopic(string topic)
         {
-            string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, HELP_FILE);
+            string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, HELP_FOLDER, topic + ".htm");
             if (!File.Exists(path))
             {
                 Core.Log("Help file not found: " + path);
                 return;
             }
-            Help.ShowHelp(null, path, HelpNavigator.Topic, topic + ".htm");
+            Process.Start(path);
         }
     }
 }
