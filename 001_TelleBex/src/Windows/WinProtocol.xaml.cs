@@ -33,6 +33,7 @@ namespace TelleBex.Windows
     public void Connect2Card(PerfusionCard card)
     {
       _Card = card;
+      DataContext = card;//The steps' valves take the card's banks
     }
     /// <summary>
     /// Add a step to the list of steps.
