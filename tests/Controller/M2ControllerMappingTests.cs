@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using Obvavia.LLII_Core;
 using Obvavia.LLII_Core.Util.XInput;
 using TelleBex.Controller;
@@ -14,13 +16,13 @@ namespace TelleBex.Tests.Controller
         private readonly Motion2Card _Card = Core.Cards.OfType<Motion2Card>().First();
 
         [Fact]
-        public void StickMovesTheCardAtAVelocity_StopButtonStopsIt()
+        public void ShippedMapping_StickMovesTheCardAtAVelocity_StopButtonStopsIt()
         {
-            M2ControllerMapping mapping = new M2ControllerMapping
+            M2ControllerMapping mapping;
+            using (FileStream file = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "M2ControllerMapping.xml")))
             {
-                LeftThumb_X = M2ControllerMapping.AxisFunctions.X,
-                X_Sensitivity = 500
-            };
+                mapping = (M2ControllerMapping)new XmlSerializer(typeof(M2ControllerMapping)).Deserialize(file);
+            }
             Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
             Position start = _Card.Position;
             try
@@ -28,7 +30,7 @@ namespace TelleBex.Tests.Controller
                 mapping.ProformAxis(_Card, new StickVector(short.MaxValue, 0, 7849), new StickVector(0, 0, 0), 0, 0);
                 Assert.True(DemoFixture.WaitFor(() => _Card.IsMoving && _Card.PositionX > start.X));
 
-                mapping.ProformButton(_Card, M2ControllerMapping.ButtonFunctions.Stop);
+                mapping.ProformButton(_Card, mapping.A);
                 Assert.True(DemoFixture.WaitFor(() => !_Card.IsMoving));
                 double stopped = _Card.PositionX;
                 Thread.Sleep(300);

@@ -311,26 +311,19 @@ namespace TelleBex.UI_Classes
         }
 
         /// <summary>
-        /// The mapping saved beside the settings; where there is none, an empty one (nothing mapped) is saved there to
-        /// be filled in.
+        /// The mapping saved beside the settings; where there is none, the one shipped beside the program is copied there.
         /// </summary>
         private static M2ControllerMapping ControllerMapping()
         {
             string path = Path.Combine(Path.GetDirectoryName(LL2Settings.FilePath), "M2ControllerMapping.xml");
-            XmlSerializer serializer = new XmlSerializer(typeof(M2ControllerMapping));
-            if (File.Exists(path))
+            if (!File.Exists(path))
             {
-                using (FileStream file = File.OpenRead(path))
-                {
-                    return (M2ControllerMapping)serializer.Deserialize(file);
-                }
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "M2ControllerMapping.xml"), path);
             }
-            M2ControllerMapping mapping = new M2ControllerMapping();
-            using (FileStream file = File.Create(path))
+            using (FileStream file = File.OpenRead(path))
             {
-                serializer.Serialize(file, mapping);
+                return (M2ControllerMapping)new XmlSerializer(typeof(M2ControllerMapping)).Deserialize(file);
             }
-            return mapping;
         }
 
         #endregion
