@@ -308,6 +308,14 @@ namespace Obvavia.LLII_Core
         }
 
         /// <summary>
+        /// The card's values, as the developer menu's Debug Output logs them.
+        /// </summary>
+        public override string ToString()
+        {
+            return PropertyStringOutput();
+        }
+
+        /// <summary>
         /// Lists the card's public properties and their values, except those marked <see cref="DoNotPrintAttribute"/>.
         /// </summary>
         protected string PropertyStringOutput()

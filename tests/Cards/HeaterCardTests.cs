@@ -21,6 +21,7 @@ namespace TelleBex.Tests.Cards
                 _Heater.Talk2Card();
                 Assert.Equal(35.5, _Heater.TargetTemperature);
                 Assert.Equal("3550", _Heater.GetConnection().SendLineGetLine("TARGET"));
+                Assert.Contains("TargetTemperature: " + 35.5, _Heater.ToString());//As Debug Output logs the card
             }
             finally
             {

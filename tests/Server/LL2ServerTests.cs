@@ -129,6 +129,7 @@ namespace TelleBex.Tests.Server
             Assert.Equal("E2", Send("M1 0 ABS 1 2"));
             Assert.Equal("E3", Send("H1 99 TARGET"));
             Assert.Equal("E4", Send("H1 3 TARGET warm"));
+            Assert.Equal("E4", Send("H1 3 TARGET 37,5")); // a thousands separator, not 375
             Assert.Equal("E4,6", Send("M1 3 POS"));
         }
     }

@@ -64,6 +64,7 @@ namespace Obvavia.LLII_Server
                 {
                     return (T)(object)(Convert.ToUInt16(word, new CultureInfo("en-US")) != 0);
                 }
+                decimal.Parse(word, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, new CultureInfo("en-US"));//A plain decimal number: no thousands, exponent or NaN
                 return (T)Convert.ChangeType(word, typeof(T), new CultureInfo("en-US"));
             }
             catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException)

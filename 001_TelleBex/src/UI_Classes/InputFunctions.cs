@@ -32,13 +32,14 @@ namespace TelleBex.UI_Classes
         }
 
         /// <summary>
-        /// The mouse position on the screen.
+        /// The mouse position on the screen, in WPF units as the windows are placed (the cursor is in device pixels).
         /// </summary>
         public static Point GetMouse()
         {
             POINT p;
             GetCursorPos(out p);
-            return new Point(p.X, p.Y);
+            double pixelsPerUnit = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;
+            return new Point(p.X / pixelsPerUnit, p.Y / pixelsPerUnit);
         }
     }
 }

@@ -1579,7 +1579,7 @@ namespace TelleBex.User_Controls
 
         private void MenuItemHelp_SubMenuOpened(object sender, RoutedEventArgs e)
         {
-
+            RefreshHidden();
         }
     }
 }
