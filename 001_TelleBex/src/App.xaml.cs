@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows;
 using Obvavia.LLII_Core;
@@ -61,7 +62,9 @@ namespace TelleBex
             // 2. The splash shows the search; the search waits on the splash's buttons, so it runs beside the UI
             WinSplash splash = new WinSplash();
             splash.Show();
-            Task.Factory.StartNew(() => FindCards(splash));
+            Task.Factory.StartNew(() => FindCards(splash)).ContinueWith(
+                t => Dispatcher.BeginInvoke(new Action(() => { throw t.Exception; })),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -105,8 +108,16 @@ namespace TelleBex
 
             // 4. The command server for other programs, on its default port; it stops when Core closes
             LL2Server server = new LL2Server(new ServerOptions());
-            server.Start();
-            Core.Closing += server.Stop;
+            try
+            {
+                server.Start();
+                Core.Closing += server.Stop;
+            }
+            catch (SocketException e)
+            {
+                // Another program has the port: TelleBex runs on without the server
+                Core.Log("Command server not started: " + e.Message);
+            }
         }
     }
 }
