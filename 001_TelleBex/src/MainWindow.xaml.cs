@@ -305,7 +305,7 @@ namespace TelleBex
                         Dispatcher.BeginInvoke((Action) (() => AddCard(condenserCard)));
                     }
                 }
-                else if (e.To == SubType_t.MotionClassic || e.From == SubType_t.Motion2)
+                else if (e.To == SubType_t.MotionClassic || e.To == SubType_t.Motion2)
                 {
                     LL2Control.CheckCondenserOnly();
                     ((IMotionCard) mc).FindCondensor();
@@ -556,6 +556,7 @@ namespace TelleBex
                 {
                     ((IMotionCard) drag).TypeChanged -= MainWindow_TypeChanged;
                     ((IMotionCard) drag).CondenserTypeChanged -= MainWindow_CondenserTypeChanged;
+                    ((IMotionCard) drag).SauronTurretTypeChanged -= MainWindow_SauronTurretTypeChanged;
                 }
 
                 TabItem tbm = null;
