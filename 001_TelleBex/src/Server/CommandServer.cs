@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
@@ -78,6 +79,8 @@ namespace Obvavia.LLII_Server
 
         private void Serve(TcpClient client)
         {
+            // Numbers are answered as commands read them, with a decimal point, whatever the machine's culture
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
                 using (var stream = client.GetStream())
