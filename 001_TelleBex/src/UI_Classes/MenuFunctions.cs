@@ -302,10 +302,21 @@ namespace TelleBex.UI_Classes
                     }
                     Thread.Sleep(CONTROLLER_POLL_TIME);
                 }
-                card?.MoveVelocity(0, 0, 0, 0);
+            }
+            catch (Exception e)
+            {
+                Core.Log("XBox Controller: " + e.ToString());
             }
             finally
             {
+                try
+                {
+                    card?.MoveVelocity(0, 0, 0, 0);
+                }
+                catch (Exception e)
+                {
+                    Core.Log("XBox Controller: " + e.ToString());
+                }
                 Interlocked.CompareExchange(ref controllerPoll, null, poll);
             }
         }
