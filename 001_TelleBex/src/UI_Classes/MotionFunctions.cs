@@ -237,9 +237,12 @@ namespace TelleBex.UI_Classes
                     {
                         NewJoy();
                         joySignal.WaitOne();
-                        winJoy.Connect2Card(DisplayCard);
-                        winJoy.Show();
-                        winJoy.Activate();
+                        winJoy.Dispatcher.Invoke(() =>
+                        {
+                            winJoy.Connect2Card(DisplayCard);
+                            winJoy.Show();
+                            winJoy.Activate();
+                        });
                     }
                 });
             }
@@ -247,6 +250,7 @@ namespace TelleBex.UI_Classes
 
         public void NewJoy()
         {
+            joySignal.Reset();
 
             Thread newWindowThread = new Thread(new ThreadStart(() =>
             {
@@ -825,6 +829,7 @@ namespace TelleBex.UI_Classes
 
         public void NewJoy()
         {
+            joySignal.Reset();
 
             Thread newWindowThread = new Thread(new ThreadStart(() =>
             {
