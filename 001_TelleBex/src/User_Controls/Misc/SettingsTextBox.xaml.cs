@@ -486,11 +486,13 @@ namespace TelleBex.User_Controls.Misc
                     }
                     catch (FormatException)
                     {
+                        _CurrentUnits = unitsNow;
                         Core.Log("STB: Cannot convert value to new units FE");
                         return;
                     }
                     catch (OverflowException)
                     {
+                        _CurrentUnits = unitsNow;
                         Core.Log("STB: Cannot convert value to new units OE");
                         return;
                     }
@@ -545,11 +547,13 @@ namespace TelleBex.User_Controls.Misc
                     }
                     catch (FormatException)
                     {
+                        _CurrentHUnits = unitsNow;
                         Core.Log("STB: Cannot convert value to new units FE");
                         return;
                     }
                     catch (OverflowException)
                     {
+                        _CurrentHUnits = unitsNow;
                         Core.Log("STB: Cannot convert value to new units OE");
                         return;
                     }
