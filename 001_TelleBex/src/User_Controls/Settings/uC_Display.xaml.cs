@@ -58,7 +58,9 @@ namespace TelleBex.User_Controls.Settings
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    TelleBex.Backend.LL2Control.Settings.HeaterGraphScroll = Convert.ToUInt16(txtScroll.Text);
+                    ushort scroll;
+                    if (ushort.TryParse(txtScroll.Text, out scroll))
+                        TelleBex.Backend.LL2Control.Settings.HeaterGraphScroll = scroll;
                 }));
                 TelleBex.Backend.LL2Control.Settings.HeaterUnits = _Units;
                 Core.SetHeaterUnits(_Units);
