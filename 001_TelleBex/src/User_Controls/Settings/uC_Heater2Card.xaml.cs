@@ -167,10 +167,10 @@ namespace TelleBex.User_Controls.Settings {
                 case 2:
                     cboxVMode.SelectedIndex = 3;
                     break;
-                case 4:
+                case 3:
                     cboxVMode.SelectedIndex = 4;
                     break;
-                case 5:
+                case 4:
                     cboxVMode.SelectedIndex = 5;
                     break;
                 default:
@@ -196,12 +196,15 @@ namespace TelleBex.User_Controls.Settings {
                 DisplayCard.VOnState = 1;
                 break;
             case 3:
+                DisplayCard.VMode = ValveMode.MODE_TTL_LEVEL;
                 DisplayCard.VOnState = 2;
                 break;
             case 4:
+                DisplayCard.VMode = ValveMode.MODE_TTL_LEVEL;
                 DisplayCard.VOnState = 3;
                 break;
             case 5:
+                DisplayCard.VMode = ValveMode.MODE_TTL_LEVEL;
                 DisplayCard.VOnState = 4;
                 break;
             }
