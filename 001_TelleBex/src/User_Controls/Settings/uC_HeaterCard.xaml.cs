@@ -211,7 +211,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > HPROP_MAX)
                     value = HPROP_MAX;
                 else if (value < HPROP_MIN)
@@ -227,7 +229,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > HDIF_MAX)
                     value = HDIF_MAX;
                 else if (value < HDIF_MIN)
@@ -243,7 +247,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > HPROP_MAX)
                     value = HPROP_MAX;
                 else if (value < HPROP_MIN)
@@ -259,7 +265,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > BPROP_MAX)
                     value = BPROP_MAX;
                 else if (value < BPROP_MIN)
@@ -275,7 +283,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > BDIF_MAX)
                     value = BDIF_MAX;
                 else if (value < BDIF_MIN)
@@ -291,7 +301,9 @@ namespace TelleBex.User_Controls.Settings
                                                             InputDialog.InputType_t.NUMERIC);
             if (response.Item2.HasValue && response.Item2 == true)
             {
-                double value = Convert.ToDouble(response.Item1);
+                double value;
+                if (!double.TryParse(response.Item1, out value))
+                    return;
                 if (value > BPROP_MAX)
                     value = BPROP_MAX;
                 else if (value < BPROP_MIN)
