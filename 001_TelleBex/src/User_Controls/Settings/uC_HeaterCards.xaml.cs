@@ -73,6 +73,8 @@ namespace TelleBex.User_Controls.Settings
 
                         Task.Factory.StartNew(() =>
 	                    {
+                            try
+                            {
                             string header = temp.Apply();
 
                             //Switch back to this thread after running this in the original task
@@ -81,7 +83,11 @@ namespace TelleBex.User_Controls.Settings
 		                        t.Header = header; 
 	                        }));
 	
+                            }
+                            finally
+                            {
 	                        TheBarrier.RemoveParticipant();
+                            }
 	
 	                    });	
 	                }
@@ -91,6 +97,8 @@ namespace TelleBex.User_Controls.Settings
                         
                         Task.Factory.StartNew(() =>
 	                    {
+                            try
+                            {
                             string header = temp.Apply();
                             //Switch back to this thread after running this in the original task
                             Dispatcher.BeginInvoke(new Action(() =>
@@ -98,7 +106,11 @@ namespace TelleBex.User_Controls.Settings
 		                        t.Header = header; 
 	                        }));
 
+                            }
+                            finally
+                            {
                             TheBarrier.RemoveParticipant();
+                            }
 
 	                    });
 	                }
