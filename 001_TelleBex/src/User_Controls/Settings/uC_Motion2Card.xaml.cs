@@ -203,7 +203,7 @@ namespace TelleBex.User_Controls.Settings {
 			
 			double speed = this.DisplayCard.ObjChangeSpeed;
 			this.cmbSpeed.SelectedIndex = Array.IndexOf(SPEEDS, SPEEDS.OrderBy(s => Math.Abs(s - speed)).First());
-			this.stbOBJFD.TextContent = UnitConvert.PrintMicronsToUnits(this.DisplayCard.ObjDisp);
+			this.stbOBJFD.TextContent = UnitConvert.PrintMicronsToUnits(this.GetTypeFromCombo() == SubType_t.SISCAM_Aux ? -this.DisplayCard.ObjDisp : this.DisplayCard.ObjDisp);
 
 			RefreshSeperateButtonVisiblity();
 		}
@@ -212,7 +212,7 @@ namespace TelleBex.User_Controls.Settings {
             if (this.DisplayCard.Condenser != null && this.GetTypeFromCombo() != SubType_t.SISCAM_Aux) {
                 this.btnSeparateCondenser.Visibility = Visibility.Visible;
                 this.btnSeparateSauronTurret.Visibility = Visibility.Collapsed;
-            } else if (this.DisplayCard.SauronTurret != null && (this.GetTypeFromCombo() != SubType_t.MCM3000_STAGE || this.GetTypeFromCombo() != SubType_t.SISCAM_MTL)) {
+            } else if (this.DisplayCard.SauronTurret != null && (this.GetTypeFromCombo() != SubType_t.MCM3000_STAGE && this.GetTypeFromCombo() != SubType_t.SISCAM_MTL)) {
                 this.btnSeparateSauronTurret.Visibility = Visibility.Visible;
                 this.btnSeparateCondenser.Visibility = Visibility.Collapsed;
             }
@@ -603,7 +603,7 @@ namespace TelleBex.User_Controls.Settings {
 				if (result == MessageBoxResult.OK) {
                     Obvavia.LLII_Core.Core.Log("MOC Window Calibration 2");
                     double euc_dist2 = DisplayCard.Position.Z; // Get end point
-					this.stbOBJFD.TextContent = (euc_dist1 - euc_dist2).ToString();
+					this.stbOBJFD.TextContent = UnitConvert.PrintMicronsToUnits(euc_dist1 - euc_dist2);
 					this.ApplyObjectiveCalibration();
                 }
 			}
