@@ -282,7 +282,7 @@ namespace TelleBex.User_Controls.Settings
                     cboxType.SelectedIndex = 0;
                     break;
                 case SubType_t.LUDL_MAC5000:
-                    cboxType.SelectedIndex = 8;
+                    cboxType.SelectedIndex = 1;
                     break;
                 case SubType_t.PrioSMC:
                     cboxType.SelectedIndex = 2;
@@ -359,7 +359,7 @@ namespace TelleBex.User_Controls.Settings
                     cboxStageType.SelectedIndex = 0;
                     break;
                 case SubType_t.LUDL_MAC5000:
-                    cboxStageType.SelectedIndex = 3;
+                    cboxStageType.SelectedIndex = 1;
                     break;
                 case SubType_t.PrioSMC:
                     cboxStageType.SelectedIndex = 2;
