@@ -53,6 +53,8 @@ namespace TelleBex.User_Controls.Settings
         public string Apply()
         {
             DisplayCard.PauseTick(true);
+            try
+            {
 
             string desc = DisplayCard.Description;
             ushort low = DisplayCard.Low;
@@ -77,8 +79,11 @@ namespace TelleBex.User_Controls.Settings
             DisplayCard.Low = low;
             DisplayCard.Pipe = pipe;
             DisplayCard.Banks = banks;
-
-            DisplayCard.PauseTick(false);
+            }
+            finally
+            {
+                DisplayCard.PauseTick(false);
+            }
             return string.Format("{0} ({1})", DisplayCard.Description, DisplayCard.Port);
         }
     }
