@@ -54,9 +54,15 @@ namespace TelleBex.User_Controls.Settings
                         uC_PerfusionCard temp = (uC_PerfusionCard)obj.Content;
                         System.Threading.Tasks.Task.Factory.StartNew(() =>
                         {
-                            string header = temp.Apply();
-                            Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
-                            wait.RemoveParticipant();
+                            try
+                            {
+                                string header = temp.Apply();
+                                Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
+                            }
+                            finally
+                            {
+                                wait.RemoveParticipant();
+                            }
                         });
                     }
                 }
