@@ -51,13 +51,13 @@ namespace TelleBex.User_Controls
             if (CurrentFunctions is MotionFunctions)
             {
                 mnuMoveV1.Visibility = Visibility.Visible;
-                mnuSetupV1.Visibility = Visibility.Collapsed;
+                mnuSetupV1.Visibility = Visibility.Visible;
                 TypeVisibilityMotionV1();
             }
             else if (CurrentFunctions is Motion2Functions)
             {
                 mnuMoveV2.Visibility = Visibility.Visible;
-                mnuSetupV2.Visibility = Visibility.Collapsed;
+                mnuSetupV2.Visibility = Visibility.Visible;
                 TypeVisibilityMotionV2();
             }
             else if (CurrentFunctions is HeaterFunctions)
