@@ -18,6 +18,7 @@ namespace TelleBex.User_Controls
         private DispatcherTimer Timer = new DispatcherTimer();
         private ushort pre;
         private ushort main;
+        private bool populatingFreqs;
 
         public uC_AChannel()
         {
@@ -32,7 +33,9 @@ namespace TelleBex.User_Controls
             if (TheCard is StAmp2Card)
             {
                 DisplayCard = (StAmp2Card)TheCard;
+                populatingFreqs = true;
                 PopulateFreqs();
+                populatingFreqs = false;
                 Channel = Ch;
                 grpMain.Header = "Channel " + Channel.ToString();
                 PopulateFromCard();
@@ -169,11 +172,15 @@ namespace TelleBex.User_Controls
      
         private void cboHP_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (populatingFreqs)
+                return;
             DisplayCard.SetHPFreq(Channel,(ushort)cboHP.SelectedItem);
         }
 
         private void cboLP_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (populatingFreqs)
+                return;
             DisplayCard.SetLPFreq(Channel, (ushort)cboLP.SelectedItem);
         }
 
