@@ -220,6 +220,7 @@ namespace TelleBex.User_Controls
 
                 if (sfd.ShowDialog() == true)
                 {
+                    ms.Position = 0;
                     var bm = new Bitmap(ms);
                     bm.Save(sfd.FileName);
                 }
@@ -232,6 +233,7 @@ namespace TelleBex.User_Controls
             {
                 m_Chart.SaveImage(ms, ChartImageFormat.Bmp);
 
+                ms.Position = 0;
                 System.Windows.Forms.Clipboard.SetImage(new Bitmap(ms));
             }
         }
@@ -249,6 +251,10 @@ namespace TelleBex.User_Controls
                 DisplayCard.HeaterEnabledDisabled += HeaterChanged;
 
                 CurrentMin = DisplayCard.BathTemp;
+
+                m_BSeries.Points.Clear();
+                m_HSeries.Points.Clear();
+                m_HTSeries.Points.Clear();
 
                 loadHistory();
 
@@ -269,7 +275,10 @@ namespace TelleBex.User_Controls
             latest.Temperature2 = DisplayCard.HeaterTemp;
             latest.Temperature3 = DisplayCard.HeaterTarget;
 
-            toDraw.Enqueue(latest);
+            lock (toDraw)
+            {
+                toDraw.Enqueue(latest);
+            }
             
             update.Start();
 
@@ -281,6 +290,7 @@ namespace TelleBex.User_Controls
 
             if (LL2Control.Settings == null)
             {
+                Timer.Start();
                 return;
             }
 
@@ -304,7 +314,11 @@ namespace TelleBex.User_Controls
 
             while (toDraw.Count > 0)
             {
-                var latest = toDraw.Dequeue();
+                TempStore latest;
+                lock (toDraw)
+                {
+                    latest = toDraw.Dequeue();
+                }
                 if (latest != null)
                 {
                     AddPoint(latest.Time, UnitConvert.CelciusToUnits(latest.Temperature1), UnitConvert.CelciusToUnits(latest.Temperature2), UnitConvert.CelciusToUnits(latest.Temperature3));
