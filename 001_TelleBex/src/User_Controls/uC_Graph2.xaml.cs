@@ -156,6 +156,7 @@ namespace TelleBex.User_Controls
             m_legend.Docking = Forms.DataVisualization.Charting.Docking.Bottom;
             m_legend.LegendStyle = Forms.DataVisualization.Charting.LegendStyle.Row;
             m_legend.Name = "Legend1";
+            m_Chart.Legends.Add(m_legend);
 
             m_BSeries.ChartType = Forms.DataVisualization.Charting.SeriesChartType.FastLine;
             m_BSeries.Color = System.Drawing.Color.Blue;
@@ -203,6 +204,7 @@ namespace TelleBex.User_Controls
 
                 if (saveFileDialog1.ShowDialog() == true)
                 {
+                    stream.Position = 0;
                     System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap(stream);
 
                     bitmap1.Save(saveFileDialog1.FileName);
@@ -216,6 +218,7 @@ namespace TelleBex.User_Controls
             {
                 m_Chart.SaveImage(stream, Forms.DataVisualization.Charting.ChartImageFormat.Bmp);
 
+                stream.Position = 0;
                 Forms.Clipboard.SetImage(new System.Drawing.Bitmap(stream));
             }
         }
