@@ -56,7 +56,7 @@ namespace TelleBex.User_Controls
                             if (C.Type == 112)
                             {
                                 CondensorCard = (IMotionCard)C;
-                                stbAC.TextContent = CondensorCard.StepSizeZ.ToString();
+                                stbAC.TextContent = UnitConvert.PrintMicronsToUnits(CondensorCard.StepSizeZ);
                                 AnotC(false);
                                 HideAC(false);
                                 break;
@@ -174,8 +174,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC XpYm");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(X(), -Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(X(), -Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC XpYm " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -188,8 +198,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Xp");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(X(), 0, 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(X(), 0, 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Xp " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -202,8 +222,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC XpYp");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(X(), Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(X(), Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC XpYp " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -216,8 +246,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Ym");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(0, -Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(0, -Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Ym " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -230,8 +270,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Yp");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(0, Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(0, Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Yp " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -244,8 +294,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC XmYm");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(-X(), -Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(-X(), -Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC XmYm " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -258,8 +318,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Xm");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(-X(), 0, 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(-X(), 0, 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Xm " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -272,8 +342,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC XmYp");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(-X(), Y(), 0);
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(-X(), Y(), 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC XmYp " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -286,8 +366,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Zp");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(0, 0, Z());
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(0, 0, Z());
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Zp " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -300,8 +390,18 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC Zm");
                 Task T = new Task(() =>
                 {
-                    DisplayCard.MoveRelative(0, 0, -Z());
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    try
+                    {
+                        DisplayCard.MoveRelative(0, 0, -Z());
+                    }
+                    catch (Exception ex)
+                    {
+                        Core.Log("Jog UC Zm " + ex.ToString());
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -314,15 +414,25 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC ACp");
                 Task T = new Task(() =>
                 {
-                    if (CondensorCard == null)
+                    try
                     {
-                        DisplayCard.MoveRelativeApproach(AC());
+                        if (CondensorCard == null)
+                        {
+                            DisplayCard.MoveRelativeApproach(AC());
+                        }
+                        else
+                        {
+                            CondensorCard.MoveRelative(0, 0, AC());
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        CondensorCard.MoveRelative(0, 0, AC());
+                        Core.Log("Jog UC ACp " + ex.ToString());
                     }
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
@@ -335,15 +445,25 @@ namespace TelleBex.User_Controls
                 Core.Log("Jog UC ACm");
                 Task T = new Task(() =>
                 {
-                    if (CondensorCard == null)
+                    try
                     {
-                        DisplayCard.MoveRelativeApproach(-AC());
+                        if (CondensorCard == null)
+                        {
+                            DisplayCard.MoveRelativeApproach(-AC());
+                        }
+                        else
+                        {
+                            CondensorCard.MoveRelative(0, 0, -AC());
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        CondensorCard.MoveRelative(0, 0, -AC());
+                        Core.Log("Jog UC ACm " + ex.ToString());
                     }
-                    Interlocked.Exchange(ref this._quickClick, 0);
+                    finally
+                    {
+                        Interlocked.Exchange(ref this._quickClick, 0);
+                    }
                 });
                 T.Start();
             }
