@@ -143,7 +143,9 @@ namespace TelleBex.User_Controls
                 sb.AppendLine("\rDate,Time(hh:mm:ss.000),Heat Sink Temp, CPU Temp");                
 
                 //Temps
-                foreach (M2TempPoint ThePoint in _History)
+                M2TempPoint[] snapshot;
+                lock (_History) snapshot = _History.ToArray();
+                foreach (M2TempPoint ThePoint in snapshot)
                 {
                     sb.Append(ThePoint.Time.ToString("yyyy/MM/dd"));
                     sb.Append(",");
@@ -195,8 +197,8 @@ namespace TelleBex.User_Controls
             TempStore TheTemp = new TempStore();
 
             M2TempPoint ThePoint = new M2TempPoint(DateTime.Now, DisplayCard.HeatSinkTemp, DisplayCard.CPUTemp);
-            toDraw.Enqueue(ThePoint);
-            _History.Add(ThePoint);
+            lock (toDraw) toDraw.Enqueue(ThePoint);
+            lock (_History) _History.Add(ThePoint);
             update.Start();
         }
 
@@ -206,7 +208,8 @@ namespace TelleBex.User_Controls
             
             while (toDraw.Count > 0)
             {
-                M2TempPoint ThePoint = toDraw.Dequeue();
+                M2TempPoint ThePoint;
+                lock (toDraw) ThePoint = toDraw.Dequeue();
                 
                 AddPoint(ThePoint.Time, ThePoint.Heat, ThePoint.CPU);
 
