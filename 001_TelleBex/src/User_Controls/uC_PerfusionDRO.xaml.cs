@@ -260,6 +260,7 @@ namespace TelleBex.User_Controls
         public void Display(Obvavia.LLII_Core.ProtocolStep step)
         {
             DisplayInternal(step.ValveState);
+            Timer.Stop();
             DisplayCard = null;
         }
 
