@@ -61,7 +61,9 @@ namespace TelleBex.User_Controls
 
         public void SetTargetTemperature()
         {
-            _Card.TargetTemperature = Convert.ToDouble(textBox.Text);
+            double value;
+            if (_Card != null && double.TryParse(textBox.Text, out value))
+                _Card.TargetTemperature = value;
         }
 
         private void textBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
