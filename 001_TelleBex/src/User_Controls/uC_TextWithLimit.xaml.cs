@@ -54,7 +54,7 @@ namespace TelleBex.User_Controls
                 AutoScroll = (bool)scrol;
             lock (_printLock)
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                        
 
