@@ -160,6 +160,9 @@ namespace TelleBex
         private void Window_Closed(object sender, EventArgs e)
         {
             _closed = true;
+            Timer.Elapsed -= Timer_Tick;
+            Timer.Stop();
+            Timer.Dispose();
         }
 
         private void brdX_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
