@@ -88,6 +88,8 @@ namespace TelleBex
         private void ApplySettings()
         {
             Core.Log("MOC Window Applying Settings");
+            if (DisplayCard == null || CondensorCard == null)
+                return;
             DisplayCard.ObjLift1 = Convert.ToDouble(txtLift.Text);
             DisplayCard.ObjLift2 = DisplayCard.ObjLift1 - Convert.ToDouble(lblOFD.Content);
             CondensorCard.ObjChangeSpeed = sldSpeed.Value;
