@@ -40,7 +40,7 @@ namespace TelleBex.Windows
             if (Core.GetFollowCard() == null)
             {
                 MessageBox.Show(Application.Current.Resources["W_FC_NoStageMessage"].ToString(), Application.Current.Resources["W_FC_NoStageTitle"].ToString(), MessageBoxButton.OK, MessageBoxImage.Hand);
-                this.Close();
+                Dispatcher.BeginInvoke(new Action(this.Close));
             }
             lblUnits.Content = _units;
 
