@@ -57,7 +57,11 @@ namespace TelleBex.Windows
     /// </summary>
     private void Apply()
     {
-      DisplayCard.ObjLift = Convert.ToDouble(txtLift.Text);
+      double lift;
+      if (double.TryParse(txtLift.Text, out lift))
+      {
+        DisplayCard.ObjLift = lift;
+      }
       DisplayCard.ObjChangeSpeed = SPEEDS[cmbSpeed.SelectedIndex];
       DisplayCard.ObjDisp = Convert.ToDouble(lblOFD.Content);
     }
