@@ -61,7 +61,7 @@ namespace Obvavia.LLII_Core
                 catch
                 {
                     OnNewConnectionLine(line, false);
-                    Sync();
+                    if (!_Syncing) Sync();
                     throw;
                 }
             }
