@@ -160,7 +160,7 @@ namespace Obvavia.LLII_Core
                 if (c.Type == CardType_t.BRAIN_CONTROL)
                 {
                     c.IsUsed = true;
-                    return null; 
+                    continue;
                 }
                 else
                 {
