@@ -266,9 +266,9 @@ namespace Obvavia.LLII_Core
             
             if (parts.Count() >= 3)
             {
-                p.X = Convert.ToDouble(parts[0]);
-                p.Y = Convert.ToDouble(parts[1]);
-                p.Z = Convert.ToDouble(parts[2]);
+                p.X = Convert.ToDouble(parts[0], CultureInfo.InvariantCulture);
+                p.Y = Convert.ToDouble(parts[1], CultureInfo.InvariantCulture);
+                p.Z = Convert.ToDouble(parts[2], CultureInfo.InvariantCulture);
             }
 
             return p;
