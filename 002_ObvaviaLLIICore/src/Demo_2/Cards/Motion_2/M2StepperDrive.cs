@@ -261,8 +261,8 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         public void MoveByXYZ(int x, int y, int z)
         {
             x = (int)_X.ScaleIn(x);
-            y = (int)_X.ScaleIn(y);
-            z = (int)_X.ScaleIn(z);
+            y = (int)_Y.ScaleIn(y);
+            z = (int)_Z.ScaleIn(z);
             MoveByXYZNow(x, y, z);
         }
         public void MoveByXYZNow(int x, int y, int z)
@@ -313,6 +313,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                     int offsetx = (int)(a * Math.Sin(AngleRadians));
                     if (_XLR) offsetx = -offsetx;
                     x -= offsetx;
+                    xd = x;
                     int dista = -a;
 
                     _X.Scale = xd / dist;
@@ -354,6 +355,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                 else
                 {
                     _X.Scale = 0;
+                    _Y.Scale = 0;
                     _Z.Scale = 0;
                     if (neg) _A.Scale = -1;
                     else _A.Scale = 1;
@@ -361,8 +363,8 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
 
                 _xyzProfile.MoveBy(a);
 
+                _State = MoveState.P2P;
             }
-            _State = MoveState.P2P;
         }
         public void JoyMove(int x, int y, int z, bool remap)
         {
@@ -1011,7 +1013,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
                         _Y.Move( y);
                         _Z.Move(z + offsetz);
                     }
-                    else if (z != 0)//Angles XY mode, Z is really A in full apporach mode, (NEW) normal mode convert Z to A, and move A down so z is always up
+                    else//Angles XY mode, Z is really A in full apporach mode, (NEW) normal mode convert Z to A, and move A down so z is always up
                     {
                         int za = ApproachXYAGetAfromZ(z);
                         int asv = ApproachXYZGetXfromA(za);
