@@ -44,7 +44,7 @@ namespace Obvavia.LLII_Core.Demo_2 {
 
 			_Arguments = new List<string>();
 
-			text = Regex.Replace(text, @"\s+", " ");
+			text = Regex.Replace(text, @"\s+", " ").Trim();
 
 			string[] tokens = text.Split();
 
