@@ -377,9 +377,9 @@ namespace Obvavia.LLII_Core
 			var pos = new Position ( );
 			if (responce.Count ( ) >= 3)
 			{
-				pos.X = Convert.ToDouble (responce [0]);
-				pos.Y = Convert.ToDouble (responce [1]);
-				pos.Z = Convert.ToDouble (responce [2]);
+				pos.X = Convert.ToDouble (responce [0], CultureInfo.InvariantCulture);
+				pos.Y = Convert.ToDouble (responce [1], CultureInfo.InvariantCulture);
+				pos.Z = Convert.ToDouble (responce [2], CultureInfo.InvariantCulture);
 			}
 			return pos;
 		}
