@@ -82,7 +82,7 @@ namespace Obvavia.LLII_Core
 
         public new void Insert(int index, M2Point point)
         {
-            if (index > 0 && index < this.Count)
+            if (index >= 0 && index <= this.Count)
             {
                 point.CommitEdit = _Card.EditPointID;
                 point.SetPositionData(_Card.PositionData);
