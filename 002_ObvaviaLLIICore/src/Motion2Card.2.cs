@@ -193,9 +193,9 @@ namespace Obvavia.LLII_Core
                 {
                     Position pos = new Position()
                     {
-                        X = Convert.ToDouble(str[0]),
-                        Y = Convert.ToDouble(str[1]),
-                        Z = Convert.ToDouble(str[2])
+                        X = Convert.ToDouble(str[0], new CultureInfo("en-US")),
+                        Y = Convert.ToDouble(str[1], new CultureInfo("en-US")),
+                        Z = Convert.ToDouble(str[2], new CultureInfo("en-US"))
                     };
                     _HomeIn = pos;
                 }
@@ -224,9 +224,9 @@ namespace Obvavia.LLII_Core
                 {
                     Position pos = new Position()
                     {
-                        X = Convert.ToDouble(str[0]),
-                        Y = Convert.ToDouble(str[1]),
-                        Z = Convert.ToDouble(str[2])
+                        X = Convert.ToDouble(str[0], new CultureInfo("en-US")),
+                        Y = Convert.ToDouble(str[1], new CultureInfo("en-US")),
+                        Z = Convert.ToDouble(str[2], new CultureInfo("en-US"))
                     };
                     _HomeOut = pos;
                 }
@@ -270,9 +270,9 @@ namespace Obvavia.LLII_Core
                 if (str.Count() >= 3)
                 {
                     Position pos;
-                    pos.X = Convert.ToDouble(str[0]);
-                    pos.Y = Convert.ToDouble(str[1]);
-                    pos.Z = Convert.ToDouble(str[2]);
+                    pos.X = Convert.ToDouble(str[0], new CultureInfo("en-US"));
+                    pos.Y = Convert.ToDouble(str[1], new CultureInfo("en-US"));
+                    pos.Z = Convert.ToDouble(str[2], new CultureInfo("en-US"));
                     _Offset = pos;
                     
                 }
