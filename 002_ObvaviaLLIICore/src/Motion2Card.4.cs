@@ -280,7 +280,7 @@ namespace Obvavia.LLII_Core
 				}
 				this._VelButtons[button].Remap = remap;
 				this._VelButtons[button].Function = function;
-				this.m_Connection.SendLine($"VREMAP {button} {this._VelButtons[button].Function}");
+				this.m_Connection.SendLine(remap ? $"VREMAP {button} {this._VelButtons[button].Function}" : $"VREMAP {button} 0");
 			}
 			catch (TimeoutException e)
 			{
@@ -322,9 +322,9 @@ namespace Obvavia.LLII_Core
 			}
 			try
 			{
-				speed *= 100;
 				this._VelButtons[button].SlowSpeed = speed;
-				this.m_Connection.SendLine($"VSLOW {button} {this._VelButtons[button].SlowSpeed.ToString(new CultureInfo("en-US"))}");
+				speed *= 100;
+				this.m_Connection.SendLine($"VSLOW {button} {speed.ToString(new CultureInfo("en-US"))}");
 			}
 			catch (TimeoutException e)
 			{
@@ -366,9 +366,9 @@ namespace Obvavia.LLII_Core
 			}
 			try
 			{
-				speed *= 100;
 				this._VelButtons[button].FastSpeed = speed;
-				this.m_Connection.SendLine($"VFAST {button} {this._VelButtons[button].FastSpeed.ToString(new CultureInfo("en-US"))}");
+				speed *= 100;
+				this.m_Connection.SendLine($"VFAST {button} {speed.ToString(new CultureInfo("en-US"))}");
 			}
 			catch (TimeoutException e)
 			{
@@ -481,7 +481,7 @@ namespace Obvavia.LLII_Core
 				var response = this.m_Connection.SendLineGetLine($"PNTINSERT {index} {point.X.ToString(new CultureInfo("en-US"))} {point.Y.ToString(new CultureInfo("en-US"))} {point.Z.ToString(new CultureInfo("en-US"))} ").Split();
 				if (response.Count() >= 3)
 				{
-					point.ID = Convert.ToInt32(response[0]);
+					point.ID = Convert.ToInt32(response[1]);
 				}
 			}
 		}

@@ -306,7 +306,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         /// <summary>
         /// "PNTADD [x y z]" / "PNTINSERT i x y z": stores a point (where the card is when no position is given).
         /// </summary>
-        /// <returns>index id hash for PNTADD, id index hash for PNTINSERT (as Motion2Card reads them)</returns>
+        /// <returns>index id hash</returns>
         private string AddPoint(int index, Command cmd, int first)
         {
             Position p = _Drive.GetCurrentPosition();
@@ -315,7 +315,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
             int[] point = new[] { _NextID++, (int)p.X, (int)p.Y, (int)p.Z };
             _Points.Insert(index, point);
             string id = point[0].ToString(US), at = index.ToString(US);
-            return string.Join(" ", first == 0 ? at : id, first == 0 ? id : at, PointHash(point).ToString(US));
+            return string.Join(" ", at, id, PointHash(point).ToString(US));
         }
 
         /// <summary>
