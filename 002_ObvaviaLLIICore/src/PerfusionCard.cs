@@ -291,7 +291,7 @@ namespace Obvavia.LLII_Core
         /// </summary>
         public ushort PumpSpeedEquation(double mlMin)
         {
-            return Convert.ToUInt16(mlMin / (_Pipe * ML_MIN_PER_SPEED));
+            return Convert.ToUInt16(Math.Min(mlMin / (_Pipe * ML_MIN_PER_SPEED), ushort.MaxValue));
         }
 
         /// <summary>
