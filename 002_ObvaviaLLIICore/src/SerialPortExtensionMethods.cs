@@ -18,8 +18,9 @@ namespace Obvavia.LLII_Core
 			while (read)
 			{
 				string c = Convert.ToChar ((byte)port.BaseStream.ReadByte ( )).ToString ( );
-				if (c.Equals (port.NewLine))
+				if ((sb.ToString ( ) + c).EndsWith (port.NewLine, StringComparison.Ordinal))
 				{
+					sb.Length -= port.NewLine.Length - c.Length;
 					read = false;
 				}
 				else
