@@ -258,7 +258,7 @@ namespace Obvavia.LLII_Core
                             Response = "E,4\r";
                             return Response;
                         }
-                        Response = "A";
+                        Response = "A\r";
                         return Response;
 
                         default:
@@ -446,7 +446,9 @@ namespace Obvavia.LLII_Core
                                 return "0\r";
 
                         case 1:
-                            Int16 StartFlag = Convert.ToInt16(Args[0], new CultureInfo("en-US"));
+                            Int16 StartFlag;
+                            if (!Int16.TryParse(Args[0], NumberStyles.Integer, new CultureInfo("en-US"), out StartFlag))
+                                return "E,3\r";
                             if (StartFlag == 0)
                                 m_AutoTrig = false;
                             else
@@ -464,7 +466,7 @@ namespace Obvavia.LLII_Core
                     {
                         case 1:
                             ushort stimGN = WhichChannel(Args[0]);
-                            if (stimGN == INVALID_ARG)
+                            if (stimGN >= NUM_CHANNELS)
                                 return "E,3\r";
                             else
                                 return m_Amps[stimGN].m_MainGain.ToString() + "\r";
@@ -473,7 +475,9 @@ namespace Obvavia.LLII_Core
                             ushort stimG = WhichChannel(Args[0]);
                             if (stimG == INVALID_ARG)
                                 return "E,3\r";
-                            ushort GainToSet = Convert.ToUInt16(Args[1]);
+                            ushort GainToSet;
+                            if (!UInt16.TryParse(Args[1], out GainToSet))
+                                return "E,4\r";
                             switch (GainToSet)
                             {
                                 case 0:
@@ -484,7 +488,9 @@ namespace Obvavia.LLII_Core
                                 case 20:
                                 case 50:
                                 case 100:
-                                    m_Amps[stimG].m_MainGain = GainToSet;
+                                    for (int i = 0; i < NUM_CHANNELS; i++)
+                                        if (stimG == ALL_ARG || stimG == i)
+                                            m_Amps[i].m_MainGain = GainToSet;
                                     return "A\r";
                                 default:
                                     return "E,4\r";
@@ -500,7 +506,7 @@ namespace Obvavia.LLII_Core
                     {
                         case 1:
                             ushort stPGN = WhichChannel(Args[0]);
-                            if (stPGN == INVALID_ARG)
+                            if (stPGN >= NUM_CHANNELS)
                                 return "E,3\r";
                             else
                                 return m_Amps[stPGN].m_PreGain.ToString() + "\r";
@@ -509,12 +515,16 @@ namespace Obvavia.LLII_Core
                             ushort stPG = WhichChannel(Args[0]);
                             if (stPG == INVALID_ARG)
                                 return "E,3\r";
-                            ushort PreGToSet = Convert.ToUInt16(Args[1]);
+                            ushort PreGToSet;
+                            if (!UInt16.TryParse(Args[1], out PreGToSet))
+                                return "E,4\r";
                             switch (PreGToSet)
                             {
                                 case 10:
                                 case 100:
-                                    m_Amps[stPG].m_PreGain = PreGToSet;
+                                    for (int i = 0; i < NUM_CHANNELS; i++)
+                                        if (stPG == ALL_ARG || stPG == i)
+                                            m_Amps[i].m_PreGain = PreGToSet;
                                     return "A\r";
                                 default:
                                     return "E,4\r";
@@ -530,7 +540,7 @@ namespace Obvavia.LLII_Core
                     {
                         case 1:
                             ushort stHPN = WhichChannel(Args[0]);
-                            if (stHPN == INVALID_ARG)
+                            if (stHPN >= NUM_CHANNELS)
                                 return "E,3\r";
                             else
                                 return m_Amps[stHPN].m_HighPassFreq.ToString(new CultureInfo("en-US")) + "\r";
@@ -538,8 +548,12 @@ namespace Obvavia.LLII_Core
                             ushort stHP = WhichChannel(Args[0]);
                             if (stHP == INVALID_ARG)
                                 return "E,3\r";
-                            ushort HPFToSet = Convert.ToUInt16(Args[1],new CultureInfo("en-US"));
-                            m_Amps[stHP].m_HighPassFreq = LookupHP(HPFToSet);
+                            ushort HPFToSet;
+                            if (!UInt16.TryParse(Args[1], NumberStyles.Integer, new CultureInfo("en-US"), out HPFToSet))
+                                return "E,4\r";
+                            for (int i = 0; i < NUM_CHANNELS; i++)
+                                if (stHP == ALL_ARG || stHP == i)
+                                    m_Amps[i].m_HighPassFreq = LookupHP(HPFToSet);
                             Response = "A\r";
                             return Response;
 
@@ -553,7 +567,7 @@ namespace Obvavia.LLII_Core
                     {
                         case 1:
                             ushort stLPN = WhichChannel(Args[0]);
-                            if (stLPN == INVALID_ARG)
+                            if (stLPN >= NUM_CHANNELS)
                                 return "E,3\r";
                             else
                                 return m_Amps[stLPN].m_LowPassFreq.ToString(new CultureInfo("en-US")) + "\r";
@@ -562,8 +576,12 @@ namespace Obvavia.LLII_Core
                             ushort stLP = WhichChannel(Args[0]);
                             if (stLP == INVALID_ARG)
                                 return "E,3\r";
-                            ushort LPFToSet = Convert.ToUInt16(Args[1], new CultureInfo("en-US"));
-                            m_Amps[stLP].m_LowPassFreq = LookupLP(LPFToSet);
+                            ushort LPFToSet;
+                            if (!UInt16.TryParse(Args[1], NumberStyles.Integer, new CultureInfo("en-US"), out LPFToSet))
+                                return "E,4\r";
+                            for (int i = 0; i < NUM_CHANNELS; i++)
+                                if (stLP == ALL_ARG || stLP == i)
+                                    m_Amps[i].m_LowPassFreq = LookupLP(LPFToSet);
                             Response = "A\r";
                             return Response;
 
@@ -575,7 +593,9 @@ namespace Obvavia.LLII_Core
                 case "HPF":
                     if (Tokens.Argc == 1)
                     {
-                        ushort fidx = Convert.ToUInt16(Args[0], new CultureInfo("en-US"));
+                        ushort fidx;
+                        if (!UInt16.TryParse(Args[0], NumberStyles.Integer, new CultureInfo("en-US"), out fidx))
+                            return "E,4\r";
                         if(fidx < m_HighPassLookup.Count())
                             return m_HighPassLookup[fidx].ToString(new CultureInfo("en-US")) + "\r";
                         else
@@ -587,7 +607,9 @@ namespace Obvavia.LLII_Core
                 case "LPF":
                     if (Tokens.Argc == 1)
                     {
-                        ushort fidx = Convert.ToUInt16(Args[0], new CultureInfo("en-US"));
+                        ushort fidx;
+                        if (!UInt16.TryParse(Args[0], NumberStyles.Integer, new CultureInfo("en-US"), out fidx))
+                            return "E,4\r";
                         if (fidx < m_LowPassLookup.Count())
                             return m_LowPassLookup[fidx].ToString(new CultureInfo("en-US")) + "\r";
                         else
@@ -611,10 +633,10 @@ namespace Obvavia.LLII_Core
 
                         case 1:
                             ushort ostim = WhichChannel(Args[0]);
-                            if (ostim == INVALID_ARG)
+                            if (ostim >= NUM_CHANNELS)
                                 return "E,3\r";
                             else
-                                return m_Amps[ostim].m_Offset.ToString(new CultureInfo("en-US"));
+                                return m_Amps[ostim].m_Offset.ToString(new CultureInfo("en-US")) + "\r";
 
                         case 2:
                             ushort odstim = WhichChannel(Args[0]);
@@ -657,7 +679,9 @@ namespace Obvavia.LLII_Core
                             ushort Spk = WhichChannel(Args[0]);
                             if (Spk > 1)
                                 return "E,3\r";
-                            ushort Vol = Convert.ToUInt16(Args[1]);
+                            ushort Vol;
+                            if (!UInt16.TryParse(Args[1], out Vol))
+                                return "E,4\r";
                             m_Volume[Spk] = Vol;
                             Response = "A\r";
                             return Response;
@@ -691,7 +715,9 @@ namespace Obvavia.LLII_Core
                             return m_TestSigFreq.ToString(new CultureInfo("en-US")) + "\r";
 
                         case 1:
-                            ushort FreqIn = Convert.ToUInt16(Args[0]);
+                            ushort FreqIn;
+                            if (!UInt16.TryParse(Args[0], out FreqIn))
+                                return "E,4\r";
                                 m_TestSigFreq = FreqIn;
                             Response = "A\r";
                             return Response;
