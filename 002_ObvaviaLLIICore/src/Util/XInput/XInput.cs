@@ -92,10 +92,10 @@ namespace Obvavia.LLII_Core.Util.XInput
         [DllImport("XINPUT9_1_0.dll")]
         public static extern int XInputGetCapabilities(int dwUserIndex, int dwFlags, ref XInputCapabilities pCapabilities);
 
-        [DllImport("XINPUT9_1_0.dll")]
+        [DllImport("xinput1_4.dll")]
         public static extern int XInputGetBatteryInformation(int dwUserIndex, byte devType, ref XInputBatteryInformation pBatteryInformation);
 
-        [DllImport("XINPUT9_1_0.dll")]
+        [DllImport("xinput1_4.dll")]
         public static extern int XInputGetKeystroke(int dwUserIndex, int dwReserved, ref XInputKeystroke pKeystroke);
     }
     [StructLayout(LayoutKind.Explicit)]
