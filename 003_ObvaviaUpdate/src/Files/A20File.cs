@@ -131,7 +131,7 @@ namespace Obvavia.Update.Files
                     return false;
                 }
 
-                for (int i = 0; i < 0x1FFFF; i++)
+                for (int i = 0; i < CODESIZE; i++)
                     _Code[i] = tmpcode[i];
 
                 _Loaded = true;
@@ -148,7 +148,7 @@ namespace Obvavia.Update.Files
         {
             byte[] out2 = new byte[CODESIZE];
 
-            for (int i = 0; i < 0x1FFFF; i++)
+            for (int i = 0; i < CODESIZE; i++)
                 out2[i] = _Code[i];
 
             return out2;
