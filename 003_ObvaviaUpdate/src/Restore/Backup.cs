@@ -126,13 +126,14 @@ namespace Obvavia.Update.Restore
 
             if (split.Count() == 2)
             {
-                if (split[0].Equals("M"))   // Motion Control device
+                string kind = split[1].Trim();
+                if (kind.Equals("M"))   // Motion Control device
                     dev_type = typeof(MotionBackup);
-                else if(split[0].Equals("M2"))      // Motion 2 Control device
+                else if(kind.Equals("M2"))      // Motion 2 Control device
                     dev_type = typeof(MotionV2Backup);
-                else if (split[0].Equals("H"))   // Heater Control device
+                else if (kind.Equals("H"))   // Heater Control device
                     dev_type = typeof(HeaterBackup);
-                else if (split[0].Equals("P"))   // Perfusion Control device
+                else if (kind.Equals("P"))   // Perfusion Control device
                     dev_type = typeof(PerfusionBackup);
             }
             
