@@ -67,6 +67,7 @@ namespace Obvavia.Update.Restore
         public int? BI { get { return _BI; } set { _BI = value; } }
         public int? BD { get { return _BD; } set { _BD = value; } }
         public int? MaxLoss { get { return _MaxLoss; } set { _MaxLoss = value; } }
+        public int? Tube { get { return _Tube; } set { _Tube = value; } }
         public int? HeatMax { get { return _HeatMax; } set { _HeatMax = value; } }
         public bool? Resistive { get { return _Resistive; } set { _Resistive = value; } }
         #endregion
