@@ -125,6 +125,7 @@ namespace Obvavia.Update.Restore.Motion_2
             this.SetScale();
             this.SetCurrents();
             this.SetReverse();
+            this.SetMotorReverse();
             this.SetLimitPolarity();
             this.SetReduce();
         }
