@@ -36,9 +36,9 @@ namespace Obvavia.Update.Restore.Motion_2
 
                 if (sp.Count() >= 3)
                 {
-                    p.X = Convert.ToDouble(sp[0]);
-                    p.Y = Convert.ToDouble(sp[1]);
-                    p.Z = Convert.ToDouble(sp[2]);
+                    p.X = Convert.ToDouble(sp[0], new CultureInfo("en-US"));
+                    p.Y = Convert.ToDouble(sp[1], new CultureInfo("en-US"));
+                    p.Z = Convert.ToDouble(sp[2], new CultureInfo("en-US"));
                 }
                 else
                 {
@@ -62,10 +62,10 @@ namespace Obvavia.Update.Restore.Motion_2
 
                 if (sp.Count() >= 4)
                 {
-                    p.X = Convert.ToDouble(sp[0]);
-                    p.Y = Convert.ToDouble(sp[1]);
-                    p.Z = Convert.ToDouble(sp[2]);
-                    p.A = Convert.ToDouble(sp[3]);
+                    p.X = Convert.ToDouble(sp[0], new CultureInfo("en-US"));
+                    p.Y = Convert.ToDouble(sp[1], new CultureInfo("en-US"));
+                    p.Z = Convert.ToDouble(sp[2], new CultureInfo("en-US"));
+                    p.A = Convert.ToDouble(sp[3], new CultureInfo("en-US"));
                 }
                 else
                 {
