@@ -1037,10 +1037,10 @@ namespace Obvavia.Update.Restore.Motion_2
 
                 if (cmdOut.Count() >= 4)
                 {
-                    A = Convert.ToDouble(cmdOut[0]);
-                    B = Convert.ToDouble(cmdOut[1]);
-                    C = Convert.ToDouble(cmdOut[2]);
-                    D = Convert.ToDouble(cmdOut[3]);
+                    A = Convert.ToDouble(cmdOut[0], System.Globalization.CultureInfo.InvariantCulture);
+                    B = Convert.ToDouble(cmdOut[1], System.Globalization.CultureInfo.InvariantCulture);
+                    C = Convert.ToDouble(cmdOut[2], System.Globalization.CultureInfo.InvariantCulture);
+                    D = Convert.ToDouble(cmdOut[3], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
