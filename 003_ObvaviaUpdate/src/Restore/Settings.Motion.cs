@@ -171,6 +171,18 @@ namespace Obvavia.Update.Restore
             set { _UUY = value; }
         }
 
+        public double? UUZ
+        {
+            get { return _UUZ; }
+            set { _UUZ = value; }
+        }
+
+        public byte? SubType
+        {
+            get { return _SubType; }
+            set { _SubType = value; }
+        }
+
         public ushort? First
         {
             get { return _First; }
@@ -676,7 +688,7 @@ namespace Obvavia.Update.Restore
         {
             try
             {
-                _Serial = SendLineGetUInt16("SERIAL");
+                _Serial = SendLineGetUInt32("SERIAL");
             }
             catch (Exception)
             {
@@ -807,10 +819,10 @@ namespace Obvavia.Update.Restore
                 string[] line = SendLineGetLine("FOLLOW").Split();
                 if (line.Count() >= 4)
                 {
-                    _A = Convert.ToDouble(line[0]);
-                    _B = Convert.ToDouble(line[1]);
-                    _C = Convert.ToDouble(line[2]);
-                    _D = Convert.ToDouble(line[3]);
+                    _A = Convert.ToDouble(line[0], new System.Globalization.CultureInfo("en-US"));
+                    _B = Convert.ToDouble(line[1], new System.Globalization.CultureInfo("en-US"));
+                    _C = Convert.ToDouble(line[2], new System.Globalization.CultureInfo("en-US"));
+                    _D = Convert.ToDouble(line[3], new System.Globalization.CultureInfo("en-US"));
                 }
             }
             catch (Exception)
