@@ -275,7 +275,11 @@ namespace Obvavia.Update.Update
 
                 foreach (string line in code)
                 {
-                    SentCodeLine(line);
+                    if (!SentCodeLine(line))
+                    {
+                        _Error = new UpdateError(ErrorCode.AccCanFlashFailedOther, "Line: " + line);
+                        return false;
+                    }
                     LineCompleate(2u);
                 }
 
