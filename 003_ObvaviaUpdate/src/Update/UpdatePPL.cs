@@ -38,14 +38,21 @@ namespace Obvavia.Update.Update
             List<String> code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if (!Checks || CheckFileDeviceMatch())
+                try
                 {
-                    if (EnterProgrammingMode())
+                    OpenPort();
+                    if (!Checks || CheckFileDeviceMatch())
                     {
-                        if (Erase())
-                            SendCode(code);
+                        if (EnterProgrammingMode())
+                        {
+                            if (Erase())
+                                SendCode(code);
+                        }
                     }
+                }
+                catch (Exception e)
+                {
+                    _Error = new UpdateError(ErrorCode.PPLException, e.ToString());
                 }
             }
             ProcessResult();
@@ -363,7 +370,7 @@ namespace Obvavia.Update.Update
             if (Port.ReadLine().Equals("0"))
                 return true;
             Thread.Sleep(1000);
-            Port.WriteLine(line);
+            Port.WriteLine("p" + line.Substring(1));
             if (Port.ReadLine().Equals("0"))
                 return true;
             return false;
@@ -376,7 +383,11 @@ namespace Obvavia.Update.Update
 
                 foreach (String line in code)
                 {
-                    SentCodeLine(line);
+                    if (!SentCodeLine(line))
+                    {
+                        _Error = new UpdateError(ErrorCode.PPLFlashFailedOther, "Line: " + line);
+                        return false;
+                    }
 
                     LineCompleate(2);
                 }
