@@ -104,7 +104,9 @@ namespace Obvavia.Update.Update
                     break;
                 }
                 catch
-                { }
+                {
+                    turnOff = true;
+                }
             }
         }
         bool PowerCheckSingle(int baud)
@@ -458,7 +460,10 @@ namespace Obvavia.Update.Update
 
                 foreach (String line in code)
                 {
-                    if (!SentCodeLine(line))
+                    bool sent;
+                    try { sent = SentCodeLine(line); }
+                    catch (TimeoutException) { sent = false; }
+                    if (!sent)
                     {
                         Port.DiscardInBuffer();
                         Port.DiscardOutBuffer();
