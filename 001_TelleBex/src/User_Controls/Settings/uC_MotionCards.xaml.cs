@@ -111,15 +111,20 @@ namespace TelleBex.User_Controls.Settings
 
                     Task.Factory.StartNew(() =>
                     {
-                        string header = apply();
-
-                        //Switch back to this thread after running this in the original task
-                        Dispatcher.BeginInvoke(new Action(() =>
+                        try
                         {
-                            t.Header = header;
-                        }));
+                            string header = apply();
 
-                        TheBarrier.RemoveParticipant();
+                            //Switch back to this thread after running this in the original task
+                            Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                t.Header = header;
+                            }));
+                        }
+                        finally
+                        {
+                            TheBarrier.RemoveParticipant();
+                        }
                     });
                 }
             });

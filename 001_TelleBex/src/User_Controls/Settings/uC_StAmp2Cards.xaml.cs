@@ -59,10 +59,16 @@ namespace TelleBex.User_Controls.Settings
                         uC_StAmp2Card temp = (uC_StAmp2Card)obj.Content;
                         System.Threading.Tasks.Task.Factory.StartNew(() =>
                         {
-                            string header = temp.Apply();
-                            Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
-                            if (wait != null)
-                                wait.RemoveParticipant();
+                            try
+                            {
+                                string header = temp.Apply();
+                                Dispatcher.BeginInvoke(new Action(() => { obj.Header = header; }));
+                            }
+                            finally
+                            {
+                                if (wait != null)
+                                    wait.RemoveParticipant();
+                            }
                         });
                     }
                 }
