@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -19,6 +20,7 @@ namespace TelleBex.Tests.Server
     public class LL2ServerTests : IDisposable
     {
         private readonly LL2Server _Server;
+        private readonly int _Port;
         private readonly TcpClient _Client;
         private readonly StreamReader _Reader;
         private readonly StreamWriter _Writer;
@@ -27,13 +29,13 @@ namespace TelleBex.Tests.Server
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            _Port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
 
-            _Server = new LL2Server(new ServerOptions { Port = port });
+            _Server = new LL2Server(new ServerOptions { Port = _Port });
             _Server.Start();
             _Client = new TcpClient();
-            _Client.Connect(IPAddress.Loopback, port);
+            _Client.Connect(IPAddress.Loopback, _Port);
             _Reader = new StreamReader(_Client.GetStream());
             _Writer = new StreamWriter(_Client.GetStream()) { AutoFlush = true };
         }
@@ -102,6 +104,31 @@ namespace TelleBex.Tests.Server
             }
             finally
             {
+                card.TargetTemperature = before;
+            }
+        }
+
+        [Fact]
+        public void H1_TargetIsAnsweredWithADecimalPointOnACommaCulture()
+        {
+            HeaterCard card = (HeaterCard)Core.Cards[3];
+            double before = card.TargetTemperature;
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            try
+            {
+                Assert.Equal("A", Send("H1 3 TARGET 35.5"));
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, _Port);
+                    StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                    writer.WriteLine("C 3 TARGET");
+                    Assert.Equal("35.5", new StreamReader(client.GetStream()).ReadLine());
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
                 card.TargetTemperature = before;
             }
         }
