@@ -24,11 +24,18 @@ namespace Obvavia.Update.Update
             List<string> code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if ((!Checks || CheckFileDeviceMatch()) && EnterProgrammingMode())
+                try
                 {
-                    if (Erase())
-                        SendCode(code);
+                    OpenPort();
+                    if ((!Checks || CheckFileDeviceMatch()) && EnterProgrammingMode())
+                    {
+                        if (Erase())
+                            SendCode(code);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _Error = new UpdateError(ErrorCode.AccCanException, ex.ToString());
                 }
             }
 

@@ -47,17 +47,24 @@ namespace Obvavia.Update.Update
             byte[] code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if (!Checks || CheckFileDeviceMatch())
+                try
                 {
-                    if (Checks)
-                        _Restore = Backup.BackupDevice(Port, _Type);
-                    ClearPort();
-                    if (EnterProgrammingMode())
+                    OpenPort();
+                    if (!Checks || CheckFileDeviceMatch())
                     {
-                        if (SendControlProgram(code))
-                            SendCode(code);
+                        if (Checks)
+                            _Restore = Backup.BackupDevice(Port, _Type);
+                        ClearPort();
+                        if (EnterProgrammingMode())
+                        {
+                            if (SendControlProgram(code))
+                                SendCode(code);
+                        }
                     }
+                }
+                catch (Exception e)
+                {
+                    _Error = new UpdateError(ErrorCode.H8Exception, e.ToString());
                 }
             }
             ProcessResult();

@@ -33,17 +33,24 @@ namespace Obvavia.Update.Update
             List<String> code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if (!Checks || CheckFileDeviceMatch())
+                try
                 {
-                    if (Checks)
-                        _Restore = Backup.BackupDevice(Port, _Type);
-                    ClearPort();
-                    if (EnterProgrammingMode())
+                    OpenPort();
+                    if (!Checks || CheckFileDeviceMatch())
                     {
-                        if (Erase())
-                            SendCode(code);
+                        if (Checks)
+                            _Restore = Backup.BackupDevice(Port, _Type);
+                        ClearPort();
+                        if (EnterProgrammingMode())
+                        {
+                            if (Erase())
+                                SendCode(code);
+                        }
                     }
+                }
+                catch (Exception e)
+                {
+                    _Error = new UpdateError(ErrorCode.STException, e.ToString());
                 }
             }
             ProcessResult();
