@@ -66,5 +66,21 @@ namespace TelleBex.Tests.Update
             Assert.True(file.Loaded, file.Error);
             Assert.Equal(0x56, file.GetCode()[0x10]);
         }
+
+        [Fact]
+        public void StartCompletesWithAnErrorWhenTheCardsPortDoesNotOpen()
+        {
+            File.WriteAllText(Path.Combine(_Dir, "PPL_1_02.hex"), ":00000001FF");
+            Updater updater = new Updater();
+            updater.AddCard("COM9", 9600, DeviceType.PPL, 1.01);
+            using (ManualResetEvent complete = new ManualResetEvent(false))
+            {
+                updater.Complete += (s, e) => complete.Set();
+                updater.Start();
+                Assert.True(complete.WaitOne(10000));
+            }
+
+            Assert.Equal(new[] { "PPL Exception" }, updater.Errors.Select(e => e.Message));
+        }
     }
 }
