@@ -63,5 +63,14 @@ namespace TelleBex.Tests.Update
             Assert.False(new A20File(Write("Shutter_2_04.a20", "S10500101234A4")).Loaded);
             Assert.False(new A20File(Write("PerfDrug_2_14.a20", "S10500101234A5")).Loaded);
         }
+
+        [Fact]
+        public void A20FileKeepsTheLastByteOfTheImage()
+        {
+            // S2 record: 5 bytes (3 address + 1 data + checksum) at 0x1FFFF, the last byte of the image
+            A20File a20 = new A20File(Write("Motion_2_38.a20", "S20501FFFF12E9"));
+            Assert.True(a20.Loaded, a20.Error);
+            Assert.Equal(0x12, a20.GetCode()[0x1FFFF]);
+        }
     }
 }
