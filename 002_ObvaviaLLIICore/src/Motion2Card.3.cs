@@ -510,10 +510,10 @@ namespace Obvavia.LLII_Core
                 string[] tokens = m_Connection.SendLineGetLine("ABCD").Split();
                 if (tokens.Count() >= 4)
                 {
-                    _FollowMatrix.A = Convert.ToDouble(tokens[0]);
-                    _FollowMatrix.B = Convert.ToDouble(tokens[1]);
-                    _FollowMatrix.C = Convert.ToDouble(tokens[2]);
-                    _FollowMatrix.D = Convert.ToDouble(tokens[3]);
+                    _FollowMatrix.A = Convert.ToDouble(tokens[0], new System.Globalization.CultureInfo("en-US"));
+                    _FollowMatrix.B = Convert.ToDouble(tokens[1], new System.Globalization.CultureInfo("en-US"));
+                    _FollowMatrix.C = Convert.ToDouble(tokens[2], new System.Globalization.CultureInfo("en-US"));
+                    _FollowMatrix.D = Convert.ToDouble(tokens[3], new System.Globalization.CultureInfo("en-US"));
                 }
                 _FollowInvMatrix = _FollowMatrix.Inverse;
             }
