@@ -173,5 +173,21 @@ namespace TelleBex.Tests.Cards
                 _Card.RMA = false;
             }
         }
+
+        [Fact]
+        public void VelocityButtonSpeed_IsReadInTheUnitsItWasSetIn()
+        {
+            int before = _Card.VelButtonXPFast;
+            try
+            {
+                _Card.SetVFast(15);//The settings page shows VelButtonXPFast and sets it back with SetVFast
+                Assert.Equal(15, _Card.VelButtonXPFast);
+                Assert.Equal("1500", _Card.GetConnection().SendLineGetLine("VFAST 0"));//The card keeps hundredths
+            }
+            finally
+            {
+                _Card.SetVFast(before);
+            }
+        }
     }
 }
