@@ -24,11 +24,18 @@ namespace Obvavia.Update.Update
             List<string> code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if ((!Checks || CheckFileDeviceMatch()) && EnterProgrammingMode())
+                try
                 {
-                    if (Erase())
-                        SendCode(code);
+                    OpenPort();
+                    if ((!Checks || CheckFileDeviceMatch()) && EnterProgrammingMode())
+                    {
+                        if (Erase())
+                            SendCode(code);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _Error = new UpdateError(ErrorCode.AccCanException, ex.ToString());
                 }
             }
 
@@ -275,7 +282,11 @@ namespace Obvavia.Update.Update
 
                 foreach (string line in code)
                 {
-                    SentCodeLine(line);
+                    if (!SentCodeLine(line))
+                    {
+                        _Error = new UpdateError(ErrorCode.AccCanFlashFailedOther, "Line: " + line);
+                        return false;
+                    }
                     LineCompleate(2u);
                 }
 

@@ -33,17 +33,24 @@ namespace Obvavia.Update.Update
             List<String> code = GetCode();
             if (code != null)
             {
-                OpenPort();
-                if (!Checks || CheckFileDeviceMatch())
+                try
                 {
-                    if (Checks)
-                        _Restore = Backup.BackupDevice(Port, _Type);
-                    ClearPort();
-                    if (EnterProgrammingMode())
+                    OpenPort();
+                    if (!Checks || CheckFileDeviceMatch())
                     {
-                        if (Erase())
-                            SendCode(code);
+                        if (Checks)
+                            _Restore = Backup.BackupDevice(Port, _Type);
+                        ClearPort();
+                        if (EnterProgrammingMode())
+                        {
+                            if (Erase())
+                                SendCode(code);
+                        }
                     }
+                }
+                catch (Exception e)
+                {
+                    _Error = new UpdateError(ErrorCode.STException, e.ToString());
                 }
             }
             ProcessResult();
@@ -104,7 +111,9 @@ namespace Obvavia.Update.Update
                     break;
                 }
                 catch
-                { }
+                {
+                    turnOff = true;
+                }
             }
         }
         bool PowerCheckSingle(int baud)
@@ -458,7 +467,10 @@ namespace Obvavia.Update.Update
 
                 foreach (String line in code)
                 {
-                    if (!SentCodeLine(line))
+                    bool sent;
+                    try { sent = SentCodeLine(line); }
+                    catch (TimeoutException) { sent = false; }
+                    if (!sent)
                     {
                         Port.DiscardInBuffer();
                         Port.DiscardOutBuffer();
