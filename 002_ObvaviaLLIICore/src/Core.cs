@@ -57,17 +57,17 @@ namespace Obvavia.LLII_Core
             get
             {
                 List<Card> display = new List<Card>();
-                bool used = false;
-                bool useused = false;
+                bool hideBrainControl = false;
+                bool hideIbsc = false;
 
                 foreach (Card card in _Cards)
                 {
-                    if (card.Type == CardType_t.UMS || card.Type == CardType_t.SLICE_SCOPE_2) used = true;
-                    if (card.Type == CardType_t.CONDENSER) useused = true;
+                    if (card.Type == CardType_t.UMS || card.Type == CardType_t.SLICE_SCOPE_2) hideBrainControl = true;
+                    if (card.Type == CardType_t.CONDENSER) hideIbsc = true;
                 }
                 foreach (Card card in _Cards)
                 {
-                    if ((card.Type == CardType_t.BRAIN_CONTROL && used) || (card.Type == CardType_t.IBSC && useused)) { }
+                    if ((card.Type == CardType_t.BRAIN_CONTROL && hideBrainControl) || (card.Type == CardType_t.IBSC && hideIbsc)) { }
                     else display.Add(card);
                 }
                 return display;

@@ -55,9 +55,9 @@ namespace TelleBex.User_Controls
         private void clicking_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             //These points are taken from inside the valveEllipsis.
-            Point HOW_big_IS_THE_VALVE_ELLIPSE = Mouse.GetPosition(ValveElc);
-            if (HOW_big_IS_THE_VALVE_ELLIPSE.X > 0 && HOW_big_IS_THE_VALVE_ELLIPSE.Y > 0 &&
-                 HOW_big_IS_THE_VALVE_ELLIPSE.X < ValveElc.Width && HOW_big_IS_THE_VALVE_ELLIPSE.Y < ValveElc.Width)
+            Point clickPoint = Mouse.GetPosition(ValveElc);
+            if (clickPoint.X > 0 && clickPoint.Y > 0 &&
+                 clickPoint.X < ValveElc.Width && clickPoint.Y < ValveElc.Width)
             {
                 m_State =!m_State ;
                 if (m_State)

@@ -176,8 +176,7 @@ namespace TelleBex.User_Controls.Settings
 
                     if (temp.Item2.HasValue && temp.Item2.Value)
                     {
-                        var memme = UnitConvert.ToCelcius(Convert.ToDouble(temp.Item1));
-                        DisplayCard.Scale = memme;
+                        DisplayCard.Scale = UnitConvert.ToCelcius(Convert.ToDouble(temp.Item1));
                     }
                 }
                 catch (FormatException)
