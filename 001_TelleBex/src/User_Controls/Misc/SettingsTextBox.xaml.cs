@@ -41,7 +41,7 @@ namespace TelleBex.User_Controls.Misc
         public static readonly DependencyProperty MaxWordsProperty = DependencyProperty.Register("MaxWords", typeof(int?), typeof(SettingsTextBox), new UIPropertyMetadata(null));
         public static readonly DependencyProperty NonZeroProperty = DependencyProperty.Register("NonZero", typeof(bool), typeof(SettingsTextBox), new UIPropertyMetadata(false));
 
-        public static readonly DependencyProperty MoitionUnitsProperty = DependencyProperty.Register("MoitionUnits", typeof(bool), typeof(SettingsTextBox), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None, OnMotionUnitsPropertyChanged));
+        public static readonly DependencyProperty MotionUnitsProperty = DependencyProperty.Register("MotionUnits", typeof(bool), typeof(SettingsTextBox), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None, OnMotionUnitsPropertyChanged));
         public static readonly DependencyProperty HeaterUnitsProperty = DependencyProperty.Register("HeaterUnits", typeof(bool), typeof(SettingsTextBox), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None, OnHeaterUnitsPropertyChanged));
         
         public SettingsTextBox()
@@ -219,12 +219,12 @@ namespace TelleBex.User_Controls.Misc
             {
                 bool Units = false;
                 this.Dispatcher.Invoke(() =>
-                    Units = (bool)GetValue(MoitionUnitsProperty));
+                    Units = (bool)GetValue(MotionUnitsProperty));
                 return Units;
             }
             set
             {
-                SetValue(MoitionUnitsProperty, value);
+                SetValue(MotionUnitsProperty, value);
             }
         }
 
