@@ -47,8 +47,8 @@ namespace Obvavia.LLII_Core
 		private UInt16 m_HeaterHistoryWrite=0;
 		private bool m_ControlBathFirst = false;
 		private int m_BathIntergral = 0;
-		private Int16[] m_HeaterTempHistory = new Int16[400];
-		private UInt16[] m_BathTemperatureHistory = new UInt16[100];
+		private Int16[] m_HeaterTempHistory = new Int16[HEATER_HISTORY_SIZE];
+		private UInt16[] m_BathTemperatureHistory = new UInt16[BATH_HISTORY_SIZE];
 		private bool m_HistoryInitDone = false;
 		private float m_TempDiff = 500;
 

@@ -20,8 +20,8 @@ namespace Obvavia.LLII_Core
             m_Desc = "Demo StAmp";
             m_TestSigFreq = 0;
 
-            m_Amps = new Amp_t[4];
-            m_Stims = new Stim_t[4];
+            m_Amps = new Amp_t[NUM_CHANNELS];
+            m_Stims = new Stim_t[NUM_CHANNELS];
 
             for(int i=0;i<NUM_CHANNELS;i++)
             {
@@ -740,20 +740,20 @@ namespace Obvavia.LLII_Core
         ushort WhichChannel(string arg)
         {
             if (arg == "A")
-                return (ushort)ALL_ARG;
+                return ALL_ARG;
             if (arg == "N")
-                return (ushort)NONE_ARG;
+                return NONE_ARG;
             try
             {
                 ushort WhichChan = Convert.ToUInt16(arg, new CultureInfo("en-US"));
-                if (WhichChan < (ushort)4)
+                if (WhichChan < NUM_CHANNELS)
                     return WhichChan;
                 else
-                    return (ushort)INVALID_ARG;
+                    return INVALID_ARG;
             }
             catch
             {
-                return (ushort)INVALID_ARG;
+                return INVALID_ARG;
             }
         }
 
@@ -779,47 +779,47 @@ namespace Obvavia.LLII_Core
 
         void SetDAC(ushort WhichChannel, DAC_Source_t Value)
         {
-            if (WhichChannel == (ushort)ALL_ARG)
+            if (WhichChannel == ALL_ARG)
             {
                 for (int i = 0; i < NUM_CHANNELS; i++)
-                    m_Stims[i].Source = (DAC_Source_t)(Value);
+                    m_Stims[i].Source = Value;
             }
-            else if (WhichChannel != (ushort)INVALID_ARG)
-                m_Stims[WhichChannel].Source = (DAC_Source_t)(Value);
+            else if (WhichChannel != INVALID_ARG)
+                m_Stims[WhichChannel].Source = Value;
         }
 
         void SetCurrentNotVoltage(ushort WhichChannel, bool Value)
         {
-            if (WhichChannel == (ushort)ALL_ARG)
+            if (WhichChannel == ALL_ARG)
             {
                 for (int i = 0; i < NUM_CHANNELS; i++)
                     m_Stims[i].CurrentNVoltage = Value;
             }
-            else if (WhichChannel != (ushort)INVALID_ARG)
+            else if (WhichChannel != INVALID_ARG)
                 m_Stims[WhichChannel].CurrentNVoltage = Value;
         }
 
         void SetDACValue(ushort WhichChannel, double Value)
         {
-            if (WhichChannel == (ushort)ALL_ARG)
+            if (WhichChannel == ALL_ARG)
             {
                 for (int i = 0; i < NUM_CHANNELS; i++)
                     m_Stims[i].DACValue = Value;
             }
-            else if (WhichChannel != (ushort)INVALID_ARG)
+            else if (WhichChannel != INVALID_ARG)
                 m_Stims[WhichChannel].DACValue = Value;
         }
 
         void SetTrigger(ushort WhichChannel, ushort Num, TrigSource_t Src, Edge_t Edge, ushort Duration)
         {
-            if (WhichChannel == (ushort)ALL_ARG)
+            if (WhichChannel == ALL_ARG)
                 for (int i = 0; i < NUM_CHANNELS; i++)
                 {
                     if (Num > 1) m_Stims[i].TrigSource = Src;
                     if (Num > 2) m_Stims[i].Edge = Edge;
                     if (Num > 3) m_Stims[i].Duration = Duration;
                 }
-            else if (WhichChannel != (ushort)INVALID_ARG)
+            else if (WhichChannel != INVALID_ARG)
             {
                 if (Num > 1) m_Stims[WhichChannel].TrigSource = Src;
                 if (Num > 2) m_Stims[WhichChannel].Edge = Edge;

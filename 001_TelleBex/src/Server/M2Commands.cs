@@ -206,7 +206,7 @@ namespace TelleBex.Server
                         var card = GetCard(data);
 
 
-                        return $"{((Card)card).Type}";
+                        return $"{card.Type}";
                     }
 
                 case 1:
@@ -216,7 +216,7 @@ namespace TelleBex.Server
 
                         var cmd = data.Get<ushort>(0);
 
-                        ((Card)card).Type = cmd;
+                        card.Type = cmd;
 
 
                         return ACK;
@@ -434,7 +434,7 @@ namespace TelleBex.Server
                         var card = GetCard(data);
 
 
-                        return $"{((Card)card).Description}";
+                        return $"{card.Description}";
                     }
 
                 case 1:
@@ -442,7 +442,7 @@ namespace TelleBex.Server
                         var card = GetCard(data);
 
 
-                        ((Card)card).Description = data.Get<string>(0);
+                        card.Description = data.Get<string>(0);
 
 
                         return ACK;
