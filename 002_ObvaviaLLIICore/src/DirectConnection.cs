@@ -472,8 +472,7 @@ namespace Obvavia.LLII_Core
 
 		public double SendLineGetDouble (string line)
 		{
-			double toret = Convert.ToDouble (SendLineGetLine (line), CultureInfo.InvariantCulture);
-			return toret;
+			return Convert.ToDouble (SendLineGetLine (line), CultureInfo.InvariantCulture);
 		}
 
 		public int SendLineGetInt32 (string line)
@@ -483,9 +482,7 @@ namespace Obvavia.LLII_Core
 
 		public uint SendLineGetUInt32 (string line)
 		{
-			var t = SendLineGetLine (line);
-			var f = Convert.ToUInt32 (t, CultureInfo.InvariantCulture);
-			return f;
+			return Convert.ToUInt32 (SendLineGetLine (line), CultureInfo.InvariantCulture);
 		}
 
 		public bool SendLineGetBoolean (string line)

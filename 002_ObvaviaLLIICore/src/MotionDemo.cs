@@ -333,7 +333,7 @@ namespace Obvavia.LLII_Core
                     {
                         double t = Convert.ToDouble(Args[0], new System.Globalization.CultureInfo("en-US"));
                         t /= m_UUZ;
-                        m_CreepDist = (double)t;
+                        m_CreepDist = t;
                         Core.Log("CDIST " + m_CreepDist);
                         return "A";
                     }

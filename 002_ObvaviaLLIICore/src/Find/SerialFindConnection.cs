@@ -246,8 +246,7 @@ namespace Obvavia.LLII_Core.Find {
 		}
 
 		public LLII_Core.IConnection Connection() {
-			DirectConnection d = new DirectConnection(_port, _baud);
-			return d;
+			return new DirectConnection(_port, _baud);
 		}
 
 		public LLII_Core.IConnection ConnectionClose() {

@@ -500,7 +500,7 @@ namespace TelleBex.User_Controls.Settings
         {
             double lift = DisplayCard.ObjLift1;
             double fd = DisplayCard.ObjFocusDisp;
-            double speed = (double)DisplayCard.ObjChangeSpeed;
+            double speed = DisplayCard.ObjChangeSpeed;
             this.Dispatcher.Invoke(new Action(() =>
             {
                 lift = stbOBJL.MicronValue;
@@ -541,7 +541,7 @@ namespace TelleBex.User_Controls.Settings
                 case SubType_t.NikonRev5:
                 case SubType_t.YangTiger:
                 case SubType_t.RZICube:
-                    sldTop.Value = (double)OBJS_MAX;
+                    sldTop.Value = OBJS_MAX;
                     stbRun.TextContent = "230";
                     stbStandby.TextContent = "175";
                     stbUUX.TextContent = ((float)-6.4f).ToString();
@@ -550,7 +550,7 @@ namespace TelleBex.User_Controls.Settings
                     sldJSpeed.Value = (double)100;
                     break;
                 case SubType_t.YangZZ_ObjRevolver:
-                    sldTop.Value = (double)OBJS_MAX;
+                    sldTop.Value = OBJS_MAX;
                     stbRun.TextContent = "230";
                     stbStandby.TextContent = "220";
                     stbUUX.TextContent = ((float)-6.4f).ToString();
@@ -599,7 +599,7 @@ namespace TelleBex.User_Controls.Settings
                     sldJSpeed.Value = (double)20;
                     break;
                 case SubType_t.MCL_NanoF:
-                    sldTop.Value = (double)OBJS_MAX;
+                    sldTop.Value = OBJS_MAX;
                     stbRun.TextContent = "230";
                     stbStandby.TextContent = "175";
                     stbUUX.TextContent = ((float)-6.4f).ToString();

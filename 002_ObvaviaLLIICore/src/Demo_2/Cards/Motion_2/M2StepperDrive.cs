@@ -630,8 +630,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         }
         public int GetPosition(Axis axis)//For checking position
         {
-            int psd = ApproachCalculatePosition(axis);
-            return psd;
+            return ApproachCalculatePosition(axis);
         }
         public int GetRawPosition(Axis axis)
         {
