@@ -150,7 +150,7 @@ namespace Obvavia.LLII_Core
                         else Core.Log("Sync failed");
                     }
                 }
-                catch { }
+                catch { _Syncing = false; }
                 finally { count++; }
             }
         }

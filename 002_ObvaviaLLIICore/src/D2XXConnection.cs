@@ -549,8 +549,8 @@ namespace Obvavia.LLII_Core
                 }
                 catch
                 {
-                    // If timeout allow to loop again
-                    continue;
+                    // No answer: stop syncing, the caller's timeout leads to a reconnect
+                    m_Syncing = false;
                 }
                 finally
                 {

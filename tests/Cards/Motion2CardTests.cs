@@ -98,9 +98,16 @@ namespace TelleBex.Tests.Cards
         {
             Position start = _Card.Position;
             double before = _Card.StepSize;
+            ushort type = _Card.Type;
             try
             {
                 _Card.StepSize = 5;
+                _Card.StepIn();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z + 5));
+                _Card.StepOut();
+                Assert.True(ArrivesAt(start.X, start.Y, start.Z));
+
+                _Card.Type = (ushort)SubType_t.IVM_3000;//approach is off
                 _Card.StepIn();
                 Assert.True(ArrivesAt(start.X, start.Y, start.Z + 5));
                 _Card.StepOut();
@@ -109,6 +116,7 @@ namespace TelleBex.Tests.Cards
             finally
             {
                 _Card.StepSize = before;
+                _Card.Type = type;
             }
         }
 

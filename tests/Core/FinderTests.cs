@@ -119,6 +119,25 @@ namespace TelleBex.Tests.LLIICore
         }
 
         [Fact]
+        public void AccCanVersionIsReadWithADecimalPointOnACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var port = new ScriptedPort(new Dictionary<string, string>
+                {
+                    { "W8KE", "E,1" }, { "OBVAVIA", "E,3" }, { "TYPE", "3.05" }, { "PPLVER", "1\t2\t0" }, { "VER", "1.20" }
+                });
+                Assert.Equal(1.02, Finder.Search(port).AccCanVersion);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void SilentOrIgnoredPortFindsNothing()
         {
             Assert.False(Finder.Search(new ScriptedPort(new Dictionary<string, string>())).Found);

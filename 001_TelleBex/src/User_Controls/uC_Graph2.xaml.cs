@@ -453,18 +453,6 @@ namespace TelleBex.User_Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // set time of graph
-            _Start = DateTime.Now.AddMilliseconds(-5000000);
-
-            // test code 2
-            DateTime last = DateTime.Now.AddSeconds(-2);
-
-            for (int i = 0; i <= 5000; i++)
-            {
-                DateTime du = last.AddMilliseconds(-1000 * i);
-
-                AddPoint(new Heater2Point(du, 20, 20, 0, 0, 0, 0, 0, 0, HeaterUnits.C));
-            }
         }
 
     }

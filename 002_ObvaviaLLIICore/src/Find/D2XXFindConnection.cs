@@ -47,7 +47,7 @@ namespace Obvavia.LLII_Core.Find {
 		public Boolean IsInIgnoreList(List<string> ports) {
 			if (ports == null)
 				return false;
-			return ports.Contains(_Port.PortName);
+			lock (ports) { return ports.Contains(_Port.PortName); }
 		}
 
 		public Boolean SendResponseEquals(string send, List<string> possibleResponses) {

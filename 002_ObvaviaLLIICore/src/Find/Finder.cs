@@ -105,7 +105,7 @@ namespace Obvavia.LLII_Core.Find {
 				FindResult r = Finder.Search(Port, portIgnore, typeIgnore, checkUpdates, _Updater);
 				if (r.Found) {
 					// Add to port ignore. Cannot be found again.
-					portIgnore.Add(Port.Port());
+					lock (portIgnore) { portIgnore.Add(Port.Port()); }
 
 					if (checkUpdates) {
 						// Defer to updater. DON'T Bumpo. Or Connect.
@@ -136,7 +136,7 @@ namespace Obvavia.LLII_Core.Find {
 					r = Finder.Search(Port, portIgnore, typeIgnore, checkUpdates, _Updater);
 					if (r.Found) {
 						// Add to port ignore. Cannot be found again.
-						portIgnore.Add(Port.Port());
+						lock (portIgnore) { portIgnore.Add(Port.Port()); }
 
 						if (checkUpdates) {
 							// Defer to updater. DON'T Bumpo. Or Connect.
@@ -364,7 +364,7 @@ namespace Obvavia.LLII_Core.Find {
 										if (parts.Length >= 3) {
 											hasAccCANVersion = true;
 											accCANVersion = new Version(answer.Replace('\t', '.'));
-											Double.TryParse(string.Format("{0}.{1:00}", accCANVersion.Major, accCANVersion.Minor), out floatPTP);
+											Double.TryParse(string.Format("{0}.{1:00}", accCANVersion.Major, accCANVersion.Minor), System.Globalization.NumberStyles.Float, new System.Globalization.CultureInfo("en-US"), out floatPTP);
 										} else {
 											connection.SendGetNumber("PPLVER", ref pplVersion); // value will be 0 if missing.
 										}

@@ -100,7 +100,7 @@ namespace Obvavia.LLII_Core.Find {
 		public Boolean IsInIgnoreList(List<string> ports) {
 			if (ports == null)
 				return false;
-			return ports.Contains(_port);
+			lock (ports) { return ports.Contains(_port); }
 		}
 
 		public Boolean SendResponseEquals(string send, List<string> possibleResponses) {

@@ -197,7 +197,7 @@ namespace Obvavia.Update.Restore.Motion_2
             {
                 for (int i = 0; i < 5; i++)
                 {
-                    if (SendLineGetAck("INSET " + PackBool(_DynHome.Value)))
+                    if (SendLineGetAck("INSET " + (_DynHome.Value ? "2" : "0")))
                         break;
                     PortClean();
                 }

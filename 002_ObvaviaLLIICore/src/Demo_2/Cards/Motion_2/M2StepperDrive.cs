@@ -711,7 +711,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
         {
             if (back)//Backwards
             {
-                if ((Approach) && ((Type == SubType_t.PATCHSTAR) || (Type == SubType_t.MICROSTAR) || (Type == SubType_t.IVM_MANIPULATOR) || (Type == SubType_t.IVM_MINI)) || (Type == SubType_t.IVM_3000) || (Type == SubType_t.IVM_3000_XYZ))//Apporach is enabled for patch or micro star
+                if ((Approach) && ((Type == SubType_t.PATCHSTAR) || (Type == SubType_t.MICROSTAR) || (Type == SubType_t.IVM_MANIPULATOR) || (Type == SubType_t.IVM_MINI) || (Type == SubType_t.IVM_3000) || (Type == SubType_t.IVM_3000_XYZ)))//Apporach is enabled for patch or micro star
                 {
                     MoveByA(-StepSize);
                 }
@@ -722,7 +722,7 @@ namespace Obvavia.LLII_Core.Demo_2.Cards.Motion_2
             }
             else
             {
-                if ((Approach) && ((Type == SubType_t.PATCHSTAR) || (Type == SubType_t.MICROSTAR) || (Type == SubType_t.IVM_MANIPULATOR) || (Type == SubType_t.IVM_MINI)) || (Type == SubType_t.IVM_3000) || (Type == SubType_t.IVM_3000_XYZ))//Apporach is enabled for patch or micro star
+                if ((Approach) && ((Type == SubType_t.PATCHSTAR) || (Type == SubType_t.MICROSTAR) || (Type == SubType_t.IVM_MANIPULATOR) || (Type == SubType_t.IVM_MINI) || (Type == SubType_t.IVM_3000) || (Type == SubType_t.IVM_3000_XYZ)))//Apporach is enabled for patch or micro star
                 {
                     MoveByA(StepSize);
                 }
