@@ -451,9 +451,5 @@ namespace TelleBex.User_Controls
             }), null);
         }
 
-        private void UserControl_Loaded(object sender, RoutedEventArgs e)
-        {
-        }
-
     }
 }
